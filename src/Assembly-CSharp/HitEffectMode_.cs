@@ -1,0 +1,7 @@
+public enum HitEffectMode
+{
+    Auto,
+    Enhance,
+    Standard,
+    Off
+}

@@ -1,0 +1,4 @@
+public interface IBMSCommandRegister
+{
+    BMSCommandWatcher<T> Registe<T>() where T : IBMSCommand;
+}

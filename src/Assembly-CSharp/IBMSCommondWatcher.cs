@@ -1,0 +1,6 @@
+public interface IBMSCommondWatcher
+{
+    void Tick(PlayInfo info);
+
+    void AddCommand(IBMSCommand command);
+}

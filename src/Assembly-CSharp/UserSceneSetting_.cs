@@ -1,0 +1,5 @@
+public class UserSceneSetting
+{
+    public UIJ_ColorSetting ColorSetting;
+    public UIJ_CallBangState StateSetting;
+}

@@ -1,0 +1,76 @@
+using UnityEngine;
+
+public class UIA_LongNoteEffectScript : MonoBehaviour
+{
+    private UIA_SongPlayer songPlayer;
+    public Transform parentTrans;
+    public Animator effectAnimator;
+    private float startX;
+    private float moveX;
+    private BMSLib.LongNote longNote;
+    private long insertTime;
+    private float elapsedTime;
+    private int playSubI;
+    private bool stoped;
+
+    void Start()
+    {
+        
+    }
+
+    internal void SetLongNote(BMSLib.LongNote longNote)
+    {
+        this.longNote = longNote;
+        songPlayer = longNote.bmsPlayer as UIA_SongPlayer;
+        stoped = false;
+    }
+
+    void Update()
+    {
+        if (longNote != null && playSubI < longNote.SubCount && longNote.SubList[playSubI].InsertTime < songPlayer.PlayTicks)
+        {
+            GoOn(longNote.SubList[playSubI]);
+            playSubI++;
+        }
+
+        if (moveX != 0f)
+        {
+            float x = startX + (songPlayer.PlayTicks - insertTime) / elapsedTime * moveX;
+            transform.position = new Vector3(x, songPlayer.DeadLine, 0f);
+        }
+    }
+
+    public void Play()
+    {
+        gameObject.SetActive(true);
+        startX = songPlayer.TrackX[longNote.Track];
+        moveX = 0f;
+        playSubI = 0;
+        insertTime = longNote.InsertTime;
+        elapsedTime = longNote.ElapsedTime;
+        transform.parent = null;
+        effectAnimator.Play("Playing State");
+        transform.position = new Vector3(startX, songPlayer.DeadLine, 0f);
+    }
+
+    private void GoOn(BMSLib.LongNoteSub longNoteSub)
+    {
+        startX = songPlayer.TrackX[longNoteSub.Track];
+        moveX = songPlayer.TrackX[longNoteSub.EndTrack] - songPlayer.TrackX[longNoteSub.Track];
+        insertTime = longNoteSub.InsertTime;
+        elapsedTime = longNoteSub.ElapsedTime;
+        transform.position = new Vector3(startX, songPlayer.DeadLine, 0f);
+    }
+
+    public void Stop()
+    {
+        if (stoped)
+        {
+            return;
+        }
+        stoped = true;
+        effectAnimator.Play("Default State");
+        transform.parent = parentTrans;
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,74 @@
+using UnityEngine;
+
+public class UIJ_JudgeMessageScript : MonoBehaviour
+{
+    public SpriteRenderer spriteRenderer;
+    public SpriteRenderer spriteInvRenderer;
+
+    public Sprite[] exSprites;
+    public Sprite[] exactSprites;
+    public Sprite[] greatSprites;
+    public Sprite[] rightSprites;
+    public Sprite[] missSprites;
+
+    private Sprite[] currentSprites;
+    private int currentIndex;
+
+    private float playShiftLength;
+    private float playShift;
+
+    void Start()
+    {
+        playShiftLength = 1f / 30f;
+    }
+
+    internal void Play(int judgeGrade)
+    {
+        switch (judgeGrade)
+        {
+            case 0:
+                currentSprites = exSprites;
+                break;
+            case 1:
+                currentSprites = exactSprites;
+                break;
+            case 2:
+                currentSprites = greatSprites;
+                break;
+            case 3:
+                currentSprites = rightSprites;
+                break;
+            default:
+                currentSprites = missSprites;
+                break;
+        }
+
+        currentIndex = -1;
+        playShift = 0f;
+    }
+
+    void Update()
+    {
+        if (currentSprites == null)
+        {
+            spriteRenderer.sprite = null;
+            spriteInvRenderer.sprite = null;
+            return;
+        }
+
+        playShift -= Time.deltaTime;
+        if (playShift < 0)
+        {
+            playShift = playShiftLength;
+            if (++currentIndex < currentSprites.Length)
+            {
+                spriteRenderer.sprite = currentSprites[currentIndex];
+                spriteInvRenderer.sprite = currentSprites[currentIndex];
+            }
+            else
+            {
+                currentSprites = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class UIJ_judgeLine : MonoBehaviour
+{
+    public SpriteRenderer judgeLineSprite;
+    public Sprite[] judgeLineY_Sprites;
+
+    private float time;
+    private int num;
+    private void Start()
+    {
+        judgeLineSprite.sprite = judgeLineY_Sprites[0];
+    }
+
+    private void Update()
+    {
+        time += Time.deltaTime;
+        if (time >= 2f)
+        {
+            ++num;
+            if (num >= judgeLineY_Sprites.Length)
+            {
+                num = 0;
+            }
+            judgeLineSprite.sprite = judgeLineY_Sprites[num];
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using Musync.Scripts.Weather;
+
+public class UIG_WeatherController : UnityEngine.MonoBehaviour
+{
+    public UIG_SongPlayer songPlayer;
+    List<WeatherEntity> weatherList = new List<WeatherEntity>();
+    List<WeatherEntity> runningWeathers = new List<WeatherEntity>();
+    int weatherIndex;
+    bool startPlay;
+    public void AddMoveCamera(long insertTime, string Vector2,UnityEngine.Material rever)
+    {
+        weatherList.Add(new MoveCamera(insertTime, Vector2, rever));
+    }
+    public void AddReverseColor(long insertTime,float reversecolor, long endTime,UnityEngine.Material reverseMat)
+    {
+        weatherList.Add(new ReverseColor(insertTime, reversecolor, endTime, reverseMat));
+    }
+    public void AddChangeColorR(long insertTime, string reversecolor, long endTime, GlowEffect glowEffect)
+    {
+        weatherList.Add(new ChangeColorR(insertTime, reversecolor, endTime, glowEffect));
+    }
+    public void AddChangeColorB(long insertTime, string reversecolor, long endTime, GlowEffect glowEffect)
+    {
+        weatherList.Add(new ChangeColorB(insertTime, reversecolor, endTime, glowEffect));
+    }
+    public void AddChangeColorG(long insertTime, string reversecolor, long endTime, GlowEffect glowEffect)
+    {
+        weatherList.Add(new ChangeColorG(insertTime, reversecolor, endTime, glowEffect));
+    }
+    public void AddShowBg(long insertTime, string BgName, long endTime, UnityEngine.SpriteRenderer bg)
+    {
+        weatherList.Add(new ShowBg(insertTime, BgName, endTime, bg));
+    }
+
+    // Use this for initialization
+    void Start()
+    {
+    }
+
+    public void StartPlay()
+    {
+        startPlay = true;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (!startPlay)
+        {
+            return;
+        }
+        while (weatherIndex < weatherList.Count && weatherList[weatherIndex].InsertTime < songPlayer.PlayTicks)
+        {
+            runningWeathers.Add(weatherList[weatherIndex++]);
+        }
+        for (int i = 0; i < runningWeathers.Count; i++)
+        {
+            runningWeathers[i].Update(UnityEngine.Time.deltaTime);
+            if (!runningWeathers[i].NeedRunning)
+            {
+                runningWeathers.RemoveAt(i--);
+            }
+        }
+    }
+}

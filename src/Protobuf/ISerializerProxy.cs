@@ -1,0 +1,7 @@
+namespace ProtoBuf.Serializers
+{
+    internal interface ISerializerProxy
+    {
+        IProtoSerializer Serializer { get; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ProtoBuf.Meta
+{
+    public delegate void LockContentedEventHandler(object sender, LockContentedEventArgs args);
+}

@@ -1,0 +1,13 @@
+namespace ProtoBuf
+{
+    internal enum TimeSpanScale
+    {
+        Days,
+        Hours,
+        Minutes,
+        Seconds,
+        Milliseconds,
+        Ticks,
+        MinMax = 15
+    }
+}

@@ -1,0 +1,8 @@
+namespace SevenZip
+{
+    public interface ICodeProgress
+    {
+        void SetProgress(long inSize, long outSize);
+        void SetProgressPercent(long fileSize, long processSize);
+    };
+}

@@ -1,0 +1,8 @@
+using System.IO;
+namespace SevenZip
+{
+    public interface IWriteCoderProperties
+    {
+        void WriteCoderProperties(Stream outStream);
+    }
+}
