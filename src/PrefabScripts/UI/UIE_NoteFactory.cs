@@ -239,7 +239,7 @@ public class UIE_NoteFactory : MonoBehaviour {
         int uieBallType = GetRendomBallType(longNoteFaceSprites.Length, -1);
         longNoteScript.longNoteHeadRenderer.sprite = longNoteFaceSprites[uieBallType];
         for (int subIndex = 0; subIndex < longNote.SubCount; subIndex++) {
-            SubLongNote subNote = longNote.SubList[subIndex];
+            LongNoteSub subNote = longNote.SubList[subIndex];
             UIE_LongNoteSubScript longNoteSubScript = GetLongNoteSub();
             longNoteScript.longNoteSubSheaths[subIndex].longNoteSubScript = longNoteSubScript;
             longNoteSubScript.Trans.name = "longNoteSub-" + subIndex;
