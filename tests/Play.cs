@@ -17,6 +17,7 @@ namespace Musync.Tests
         {
             Environment.SetEnvironmentVariable("MUSYNC_DATA", data);
             Engine.Reset();
+            UserMemory.SwitchUserMemory();
             if (!registered) Scenes.Register();
             registered = true;
         }
