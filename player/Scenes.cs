@@ -10,6 +10,21 @@ namespace Musync.Player
         {
             Engine.RegisterScene("LoginScene", null);
             Engine.RegisterScene("SplashScene", SplashScene);
+            Engine.RegisterScene("SelectSongScene", null);
+            Engine.RegisterScene("ShopScene", null);
+            Engine.RegisterScene("DownloadAssetBundleScene", null);
+            Engine.RegisterScene("SettlementScene", null);
+            Engine.RegisterScene("UIA_PlayingScene", null);
+            Engine.RegisterScene("UIB_PlayingScene", null);
+            Engine.RegisterScene("UIC_PlayingScene", null);
+            Engine.RegisterScene("UID_PlayingScene", null);
+            Engine.RegisterScene("UIE_PlayingScene", null);
+            Engine.RegisterScene("ALVOVIO_PlayingScene", null);
+            Engine.RegisterScene("UIG_PlayingScene", null);
+            Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
+            Engine.RegisterScene("UII_PlayingScene", null);
+            Engine.RegisterScene("UIJ_PlayingScene", null);
+            Engine.RegisterScene("UI0_PlayingScene", null);
         }
     }
 }

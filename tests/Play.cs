@@ -25,6 +25,25 @@ namespace Musync.Tests
         protected static void Start(string scene) { Engine.Start(scene); }
         protected static void Run(params string[] commands) { foreach (var c in commands) Commands.Run(c); }
 
+        /// <summary>Runs frames until the scene is asked for (a scene this build lacks stops there too).</summary>
+        protected static void RunUntilLoad(string scene, int maxFrames = 6000)
+        {
+            for (int i = 0; i < maxFrames && !Engine.LoadedScenes.Contains(scene); i++)
+            {
+                try { Engine.Frame(); }
+                catch (InvalidOperationException e) when (e.Message.Contains(scene)) { }
+            }
+            Xunit.Assert.Contains(scene, Engine.LoadedScenes);
+        }
+
+        /// <summary>A play scene started directly, with the setting the speed panel writes before every play.</summary>
+        protected static T StartPlay<T>(string scene) where T : UnityEngine.Object
+        {
+            PlayerPrefs.SetString("AdvSceneSettingString", "ChooseSceneSetting\t0\n");
+            Start(scene);
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
         public void Dispose()
         {
             Engine.Reset();

@@ -543,6 +543,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
         }
         enabled = true;
         start = true;
+        weatherController.StartPlay();
         Debug.Log((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
         StartCoroutine(EnteringEffect());
         StartCoroutine(DimingInPauseButton(4f, 1f));
@@ -999,7 +1000,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
         }
         pauseCanvas.renderMode = RenderMode.ScreenSpaceCamera;
         var bgTime = isSongOver ? 1.7f : 1f;
-        colorCorrectionCurves.enabled = songInfoCore.hardMode == "in" && isSongOver;
+        colorCorrectionCurves.enabled = songInfoCore != null && songInfoCore.hardMode == "in" && isSongOver;
         for (int i = 0; i < pauseButtons.Length; i++)
         {
             pauseButtons[i].enabled = false;
