@@ -11,7 +11,7 @@ namespace Musync.Player
             Engine.RegisterScene("LoginScene", null);
             Engine.RegisterScene("SplashScene", SplashScene);
             Engine.RegisterScene("SelectSongScene", null);
-            Engine.RegisterScene("ShopScene", null);
+            Engine.RegisterScene("ShopScene", ShopScene);
             Engine.RegisterScene("DownloadAssetBundleScene", null);
             Engine.RegisterScene("SettlementScene", null);
             Engine.RegisterScene("UIA_PlayingScene", null);

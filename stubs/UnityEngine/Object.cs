@@ -137,6 +137,12 @@ namespace UnityEngine
         public Transform transform { get { return gameObject.transform; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
+        /// <summary>Calls the method of that name (public or not) on every MonoBehaviour of this object.</summary>
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (var c in gameObject.components.ToArray()) if (c is MonoBehaviour) Engine.Send(c, methodName, value);
+        }
+
         public T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>();

@@ -47,6 +47,12 @@ public class IAPScript : MonoBehaviour
             {
                 UserMemory.AddPurchaseId(id);
             }
+            else
+            {
+                //商店没有完成购买：提示连接网络
+                shopController.cannotConeticPanel.gameObject.SetActive(true);
+                shopController.SendMessage("IAPResponse", "NoNetwork");
+            }
             Debug.Log("BuyProduct " + id + (purchased ? " purchased" : " not purchased"));
             shopController.UpdateButton();
         });
