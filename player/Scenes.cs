@@ -18,7 +18,7 @@ namespace Musync.Player
             Engine.RegisterScene("UIB_PlayingScene", null);
             Engine.RegisterScene("UIC_PlayingScene", null);
             Engine.RegisterScene("UID_PlayingScene", null);
-            Engine.RegisterScene("UIE_PlayingScene", null);
+            Engine.RegisterScene("UIE_PlayingScene", UIE_PlayingScene);
             Engine.RegisterScene("ALVOVIO_PlayingScene", null);
             Engine.RegisterScene("UIG_PlayingScene", null);
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);

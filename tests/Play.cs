@@ -44,6 +44,13 @@ namespace Musync.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
+        /// <summary>A touch at screen x that begins the frame PlayTicks reaches the given ticks, held the given seconds while it moves to x2.</summary>
+        protected static void TouchAt(BMSLib.IBMSPlayer player, long ticks, float x, float seconds = 0, float x2 = -1)
+        {
+            while (player.PlayTicks + 166666L < ticks) Engine.Frame();
+            Commands.Touch(x, 500, (int)(seconds * 60), x2 < 0 ? x : x2, 500);
+        }
+
         public void Dispose()
         {
             Engine.Reset();

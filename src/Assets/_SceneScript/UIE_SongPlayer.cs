@@ -559,6 +559,7 @@ public class UIE_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 		}
 		enabled = true;
 		start = true;
+		weatherController.StartPlay();
 		UnityEngine.Debug.Log((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
 		StartCoroutine(EnteringEffect());
 		StartCoroutine(DimingInPauseButton(5, 1));

@@ -123,7 +123,7 @@ public class UIE_NoteScript : MonoBehaviour, INoteEntityScript {
         if (!note.Knock(knockTime))
             return note.Knocked;
         knock = true;
-        noteAnimator.Play(songPlayer.GetJudgeGradeAnimStateName(note.KnockGrade));
+        noteAnimator.Play(songPlayer.GetJudgeGradeAnimStateName((JudgeGrade.Grade)note.KnockGrade));
         songPlayer.judgeMessageScript.Play(note);
         noteRenderer.color = Color.clear;
         float waitToExitTime = 0.1f;

@@ -261,7 +261,7 @@ public class UIE_LongNoteScript : MonoBehaviour, INoteEntityScript
         if (!longNote.Knock(knockTime)) return longNote.Knocked;
 
         longNoteHeadRenderer.sprite = null;
-        headAnimator.Play(songPlayer.GetJudgeGradeAnimStateName(longNote.KnockGrade));
+        headAnimator.Play(songPlayer.GetJudgeGradeAnimStateName((JudgeGrade.Grade)longNote.KnockGrade));
         judgeMessageScript.Play(longNote);
         comboCheckShift = songPlayer.BeatTime / 6f;
 
@@ -329,7 +329,7 @@ public class UIE_LongNoteScript : MonoBehaviour, INoteEntityScript
                 endAnimator.transform.position.x, songPlayer.DeadLine, endAnimTrans.position.z
                 );
             longNoteEndRenderer.sprite = null;
-            endAnimator.Play(songPlayer.GetJudgeGradeAnimStateName(longNote.KnockGrade));
+            endAnimator.Play(songPlayer.GetJudgeGradeAnimStateName((JudgeGrade.Grade)longNote.KnockGrade));
 
             time = 0.6f;
         }
