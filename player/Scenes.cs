@@ -20,7 +20,7 @@ namespace Musync.Player
             Engine.RegisterScene("UID_PlayingScene", null);
             Engine.RegisterScene("UIE_PlayingScene", null);
             Engine.RegisterScene("ALVOVIO_PlayingScene", null);
-            Engine.RegisterScene("UIG_PlayingScene", null);
+            Engine.RegisterScene("UIG_PlayingScene", UIG_PlayingScene);
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
             Engine.RegisterScene("UII_PlayingScene", null);
             Engine.RegisterScene("UIJ_PlayingScene", null);

@@ -646,6 +646,7 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 
         enabled = true;
         start = true;
+        weatherController.StartPlay();
         Debug.Log((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
 
         StartCoroutine(EnteringEffect());
@@ -1059,7 +1060,7 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
         }
 
         float bgTime = isSongOver ? 1.8f : 1;
-        colorCorrectionCurves.enabled = songInfoCore.hardMode == "in" && isSongOver;
+        colorCorrectionCurves.enabled = songInfoCore != null && songInfoCore.hardMode == "in" && isSongOver;
         for (int i = 0; i < pauseButtons.Length; i++)
         {
             pauseButtons[i].enabled = false;
