@@ -14,7 +14,7 @@ namespace Musync.Player
             Engine.RegisterScene("ShopScene", null);
             Engine.RegisterScene("DownloadAssetBundleScene", null);
             Engine.RegisterScene("SettlementScene", null);
-            Engine.RegisterScene("UIA_PlayingScene", null);
+            Engine.RegisterScene("UIA_PlayingScene", UIA_PlayingScene);
             Engine.RegisterScene("UIB_PlayingScene", null);
             Engine.RegisterScene("UIC_PlayingScene", null);
             Engine.RegisterScene("UID_PlayingScene", null);

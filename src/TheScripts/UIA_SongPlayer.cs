@@ -525,6 +525,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
         }
         this.enabled = true;
         start = true;
+        weatherController.StartPlay();
         beatLightScript.StartPlay();
         //BGM 在 Update 有播放
         string loger = songInfoCore != null ? songInfoCore.bmsCoreName : string.Empty;
