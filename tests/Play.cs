@@ -44,10 +44,14 @@ namespace Musync.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
-        /// <summary>A touch at screen x that begins the frame PlayTicks reaches the given ticks, held the given seconds while it moves to x2.</summary>
+        // The play clock counts ticks of 100 ns. A touch lands on a note when PlayTicks + JudgeCompensate (-43 ms)
+        // meets the note's time (display -1 ms): OnTime after it.
+        protected const long Second = 10000000L, Frame = 166666L, OnTime = 420000L;
+
+        /// <summary>Runs frames until the play clock is within a frame of the ticks, then touches x (held the given seconds while it moves to x2).</summary>
         protected static void TouchAt(BMSLib.IBMSPlayer player, long ticks, float x, float seconds = 0, float x2 = -1)
         {
-            while (player.PlayTicks + 166666L < ticks) Engine.Frame();
+            while (player.PlayTicks + Frame < ticks) Engine.Frame();
             Commands.Touch(x, 500, (int)(seconds * 60), x2 < 0 ? x : x2, 500);
         }
 
@@ -56,21 +60,6 @@ namespace Musync.Tests
             Engine.Reset();
             Environment.SetEnvironmentVariable("MUSYNC_DATA", null);
             if (Directory.Exists(data)) Directory.Delete(data, true);
-        }
-    }
-
-    /// <summary>A play scene's chart played by touches at set times of its play clock.</summary>
-    public abstract class ChartPlay : Play
-    {
-        // The play clock counts ticks of 100 ns. A touch lands on a note when PlayTicks + JudgeCompensate (-43 ms)
-        // meets the note's time (display -1 ms): OnTime after it.
-        protected const long Second = 10000000L, Frame = 166666L, OnTime = 420000L;
-
-        /// <summary>Runs frames until the play clock is within a frame of the time, then touches x (held for the seconds).</summary>
-        protected static void TouchAt(BMSLib.IBMSPlayer player, long ticks, float x, float seconds = 0)
-        {
-            while (player.PlayTicks + Frame < ticks) Engine.Frame();
-            Commands.Touch(x, 500, (int)(seconds * 60), x, 500);
         }
     }
 }

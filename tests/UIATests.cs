@@ -12,20 +12,11 @@ namespace Musync.Tests
     // the glow's colour goes to 0.5 at 4.5-5 s.
     public class UIATests : Play
     {
-        const long Second = 10000000L, Frame = 166666L;
-        // A touch lands on the note when PlayTicks + JudgeCompensate (-43 ms) meets the note's time (display -1 ms).
-        const long OnTime = 420000L;
         UIA_SongPlayer player;
 
         void WaitFor(long ticks)
         {
             while (player.PlayTicks + Frame < ticks) Engine.Frame();
-        }
-
-        void TouchAt(long ticks, float x, float seconds = 0)
-        {
-            WaitFor(ticks);
-            Commands.Touch(x, 500, (int)(seconds * 60), x, 500);
         }
 
         /// <summary>Starts with the skin's own settings, as the theme chooser leaves them (ChooseSceneInt 1 = UIA).</summary>
@@ -41,11 +32,11 @@ namespace Musync.Tests
         public void ChartPlaysToTheEndWithTheTouchesCounted()
         {
             player = StartPlay<UIA_SongPlayer>("UIA_PlayingScene");
-            TouchAt(Second + OnTime, 400);                      // EX
-            TouchAt(Second * 3 / 2 + OnTime + 700000, 1500);    // Great (70 ms late)
-            TouchAt(2 * Second + OnTime + 1100000, 400);        // Right (110 ms late); the 2.5 s note passes: Miss
-            TouchAt(3 * Second + OnTime, 400, 1.2f);            // long note held to its end: EX
-            TouchAt(5 * Second + OnTime, 1500);                 // EX; the 5.5 s note passes: Miss
+            TouchAt(player, Second + OnTime, 400);                      // EX
+            TouchAt(player, Second * 3 / 2 + OnTime + 700000, 1500);    // Great (70 ms late)
+            TouchAt(player, 2 * Second + OnTime + 1100000, 400);        // Right (110 ms late); the 2.5 s note passes: Miss
+            TouchAt(player, 3 * Second + OnTime, 400, 1.2f);            // long note held to its end: EX
+            TouchAt(player, 5 * Second + OnTime, 1500);                 // EX; the 5.5 s note passes: Miss
             RunUntilLoad("SettlementScene");
             Assert.Equal(new[] { 3, 0, 1, 1, 2 }, new[] { JudgeGrade.TotalEx, JudgeGrade.TotalExact, JudgeGrade.TotalGreat, JudgeGrade.TotalRight, JudgeGrade.TotalMiss });
         }

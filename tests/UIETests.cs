@@ -11,9 +11,6 @@ namespace Musync.Tests
     // the chief's fire is off, on from 4 s (shown from the kitchen's next 8 s loop); 14 s long.
     public class UIETests : Play
     {
-        const long Second = 10000000L;
-        // A touch lands on the note when PlayTicks + JudgeCompensate (-43 ms) meets the note's time (display -1 ms).
-        const long OnTime = 420000L;
         UIE_SongPlayer player;
 
         UIE_LongNoteScript LongNote()

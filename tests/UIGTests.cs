@@ -9,7 +9,7 @@ namespace Musync.Tests
     // The default chart of UIG (keepYourPassion, hard): notes at 1 s (left), 1.5 s (right), 2 s (left), 2.5 s (right),
     // a long note on track 3 from 3 s to 4 s with two subs, notes at 5 s (right) and 5.5 s (left), the weather keys;
     // 14 s long.
-    public class UIGTests : ChartPlay
+    public class UIGTests : Play
     {
         [Fact]
         public void ChartPlaysToTheEndWithTheTouchesCounted()

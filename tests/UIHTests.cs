@@ -10,26 +10,18 @@ namespace Musync.Tests
     // note on track 2 from 3 s to 4 s with two subs, notes at 5 s (right) and 5.5 s (left); 14 s long.
     public class UIHTests : Play
     {
-        const long Second = 10000000L, Frame = 166666L;
-        // A touch lands on the note when PlayTicks + JudgeCompensate (-43 ms) meets the note's time (display -1 ms).
-        const long OnTime = 420000L;
         UIH_SongPlayer player;
 
-        void TouchAt(long ticks, float x, float seconds = 0)
-        {
-            while (player.PlayTicks + Frame < ticks) Engine.Frame();
-            Commands.Touch(x, 500, (int)(seconds * 60), x, 500);
-        }
 
         [Fact]
         public void ChartPlaysToTheEndWithTheTouchesCounted()
         {
             player = StartPlay<UIH_SongPlayer>("UIH_PlayingScene");
-            TouchAt(Second + OnTime, 400);                      // EX
-            TouchAt(Second * 3 / 2 + OnTime + 700000, 1500);    // Great (70 ms late)
-            TouchAt(2 * Second + OnTime + 1100000, 400);        // Right (110 ms late); the 2.5 s note passes: Miss
-            TouchAt(3 * Second + OnTime, 400, 1.2f);            // long note held to its end: EX
-            TouchAt(5 * Second + OnTime, 1500);                 // EX; the 5.5 s note passes: Miss
+            TouchAt(player, Second + OnTime, 400);                      // EX
+            TouchAt(player, Second * 3 / 2 + OnTime + 700000, 1500);    // Great (70 ms late)
+            TouchAt(player, 2 * Second + OnTime + 1100000, 400);        // Right (110 ms late); the 2.5 s note passes: Miss
+            TouchAt(player, 3 * Second + OnTime, 400, 1.2f);            // long note held to its end: EX
+            TouchAt(player, 5 * Second + OnTime, 1500);                 // EX; the 5.5 s note passes: Miss
             RunUntilLoad("SettlementScene");
             Assert.Equal(new[] { 3, 0, 1, 1, 2 }, new[] { JudgeGrade.TotalEx, JudgeGrade.TotalExact, JudgeGrade.TotalGreat, JudgeGrade.TotalRight, JudgeGrade.TotalMiss });
         }
@@ -38,7 +30,7 @@ namespace Musync.Tests
         public void TouchJudgesOnlyItsHalfOfTheScreen()
         {
             player = StartPlay<UIH_SongPlayer>("UIH_PlayingScene");
-            TouchAt(Second + OnTime, 1500);                     // the right half's next note is 0.5 s away: ignored
+            TouchAt(player, Second + OnTime, 1500);                     // the right half's next note is 0.5 s away: ignored
             Assert.Equal(0, JudgeGrade.TotalEx + JudgeGrade.TotalMiss);
             Commands.Touch(400, 500, 1, 400, 500);              // the left half's note at 1 s, two frames late
             Assert.Equal(1, JudgeGrade.TotalExact);
@@ -48,7 +40,7 @@ namespace Musync.Tests
         public void LongNoteLiftedEarlyMissesItsLaterSub()
         {
             player = StartPlay<UIH_SongPlayer>("UIH_PlayingScene");
-            TouchAt(3 * Second + OnTime, 400, 0.3f);            // lifted before the second sub at 3.5 s
+            TouchAt(player, 3 * Second + OnTime, 400, 0.3f);            // lifted before the second sub at 3.5 s
             var longNote = UnityEngine.Object.FindObjectsOfType<UIH_LongNoteScript>().Select(s => s.longNote).Single(n => n != null);
             while (player.PlayTicks < 5 * Second) Engine.Frame();
             Assert.Equal(0, longNote.KnockGrade);
