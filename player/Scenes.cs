@@ -22,7 +22,7 @@ namespace Musync.Player
             Engine.RegisterScene("ALVOVIO_PlayingScene", null);
             Engine.RegisterScene("UIG_PlayingScene", null);
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
-            Engine.RegisterScene("UII_PlayingScene", null);
+            Engine.RegisterScene("UII_PlayingScene", UII_PlayingScene);
             Engine.RegisterScene("UIJ_PlayingScene", null);
             Engine.RegisterScene("UI0_PlayingScene", null);
         }

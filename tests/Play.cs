@@ -44,6 +44,14 @@ namespace Musync.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
+        /// <summary>Runs frames until the player's clock is one frame short of the ticks, then a finger down at x,
+        /// held for the seconds while it moves to toX, then lifted.</summary>
+        protected static void TouchAt(BMSLib.IBMSPlayer player, long ticks, float x, float seconds = 0, float toX = -1)
+        {
+            while (player.PlayTicks + 166666L < ticks) Engine.Frame();
+            Commands.Touch(x, 500, (int)(seconds * 60), toX < 0 ? x : toX, 500);
+        }
+
         public void Dispose()
         {
             Engine.Reset();

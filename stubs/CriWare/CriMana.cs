@@ -1,6 +1,7 @@
 // Stand-in for CRI Sofdec2 / Mana movies (CriMana.Player, MovieInfo, CriManaMovieController, ...ForUI,
 // CriManaMovieMaterial): no picture. A prepared player is Ready the next frame; a started one plays for the
 // length in seconds written in its movie file (a missing or empty file ends at once), then reports PlayEnd.
+// A relative movie path is read under StreamingAssets, as CRI does; Pause holds its switch.
 using System.IO;
 using UnityEngine;
 
@@ -18,6 +19,8 @@ namespace CriMana
         int preparedFrame;
         float endTime;
         string file;
+
+        public bool paused { get; private set; }
 
         public Status status
         {
@@ -38,13 +41,14 @@ namespace CriMana
         public void Start()
         {
             float length = 0;
-            if (file != null && File.Exists(file)) float.TryParse(File.ReadAllText(file).Trim(), out length);
+            var path = file == null ? null : Path.Combine(Application.streamingAssetsPath, file);
+            if (path != null && File.Exists(path)) float.TryParse(File.ReadAllText(path).Trim(), out length);
             endTime = Time.time + length;
             state = Status.Playing;
         }
 
         public void Stop() { state = Status.Stop; }
-        public void Pause(bool sw) { }
+        public void Pause(bool sw) { paused = sw; }
     }
 }
 

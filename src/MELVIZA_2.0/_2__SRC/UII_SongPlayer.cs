@@ -439,6 +439,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 		}
 		enabled = true;
 		start = true;
+		weatherController.StartPlay();
 		Debug.Log((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
 		StartCoroutine(EnteringEffect());
 		StartCoroutine(DimingInPauseButton(5f, 1f));
