@@ -15,7 +15,7 @@ namespace Musync.Player
             Engine.RegisterScene("DownloadAssetBundleScene", null);
             Engine.RegisterScene("SettlementScene", null);
             Engine.RegisterScene("UIA_PlayingScene", null);
-            Engine.RegisterScene("UIB_PlayingScene", null);
+            Engine.RegisterScene("UIB_PlayingScene", UIB_PlayingScene);
             Engine.RegisterScene("UIC_PlayingScene", null);
             Engine.RegisterScene("UID_PlayingScene", null);
             Engine.RegisterScene("UIE_PlayingScene", null);

@@ -44,6 +44,20 @@ namespace Musync.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
+        /// <summary>Runs frames until a play's clock is a frame short of the time, then a finger at x (y 500),
+        /// held the given seconds (default one frame), then lifted.</summary>
+        protected static void TouchAt(BMSLib.IBMSPlayer player, long ticks, float x, float seconds = 0)
+        {
+            while (player.PlayTicks + 166666L < ticks) Engine.Frame();
+            Commands.Touch(x, 500, (int)(seconds * 60), x, 500);
+        }
+
+        /// <summary>Runs frames until a play's clock reaches the time.</summary>
+        protected static void RunTo(BMSLib.IBMSPlayer player, long ticks)
+        {
+            while (player.PlayTicks < ticks) Engine.Frame();
+        }
+
         public void Dispose()
         {
             Engine.Reset();

@@ -910,7 +910,7 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
             yield return new WaitForSeconds(4f);
         }
         float bgTime = isSongOver ? 1.7f : 1f;
-        colorCorrectionCurves.enabled = (songInfoCore.hardMode == "in" && isSongOver);
+        colorCorrectionCurves.enabled = (songInfoCore != null && songInfoCore.hardMode == "in" && isSongOver);
         for (int i = 0; i < pauseButtons.Length; i++)
         {
             pauseButtons[i].enabled = false;
