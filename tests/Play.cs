@@ -55,6 +55,12 @@ namespace Musync.Tests
             Commands.Touch(x, 500, (int)(seconds * 60), x2 < 0 ? x : x2, 500);
         }
 
+        /// <summary>Runs frames until a play's clock reaches the time.</summary>
+        protected static void RunTo(BMSLib.IBMSPlayer player, long ticks)
+        {
+            while (player.PlayTicks < ticks) Engine.Frame();
+        }
+
         public void Dispose()
         {
             Engine.Reset();
