@@ -13,7 +13,7 @@ namespace Musync.Player
             Engine.RegisterScene("SelectSongScene", null);
             Engine.RegisterScene("ShopScene", null);
             Engine.RegisterScene("DownloadAssetBundleScene", null);
-            Engine.RegisterScene("SettlementScene", null);
+            Engine.RegisterScene("SettlementScene", SettlementScene);
             Engine.RegisterScene("UIA_PlayingScene", null);
             Engine.RegisterScene("UIB_PlayingScene", null);
             Engine.RegisterScene("UIC_PlayingScene", null);

@@ -59,11 +59,16 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public float speed { get; set; } = 1;
-        /// <summary>The state last played (what the screen shows of it).</summary>
+        /// <summary>The state last played, or the state named after the bool last set true (what the screen shows of it).</summary>
         public string state { get; private set; } = "";
         internal readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public void Play(string stateName) { state = stateName; }
-        public void SetBool(string name, bool value) { bools[name] = value; }
+        public void SetBool(string name, bool value)
+        {
+            bools[name] = value;
+            if (value) state = name;
+            else if (state == name) state = "";
+        }
         public void StopPlayback() { }
     }
 
