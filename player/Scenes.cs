@@ -11,18 +11,18 @@ namespace Musync.Player
             Engine.RegisterScene("LoginScene", null);
             Engine.RegisterScene("SplashScene", SplashScene);
             Engine.RegisterScene("SelectSongScene", null);
-            Engine.RegisterScene("ShopScene", null);
+            Engine.RegisterScene("ShopScene", ShopScene);
             Engine.RegisterScene("DownloadAssetBundleScene", null);
             Engine.RegisterScene("SettlementScene", SettlementScene);
-            Engine.RegisterScene("UIA_PlayingScene", null);
+            Engine.RegisterScene("UIA_PlayingScene", UIA_PlayingScene);
             Engine.RegisterScene("UIB_PlayingScene", null);
             Engine.RegisterScene("UIC_PlayingScene", null);
             Engine.RegisterScene("UID_PlayingScene", null);
-            Engine.RegisterScene("UIE_PlayingScene", null);
+            Engine.RegisterScene("UIE_PlayingScene", UIE_PlayingScene);
             Engine.RegisterScene("ALVOVIO_PlayingScene", null);
-            Engine.RegisterScene("UIG_PlayingScene", null);
+            Engine.RegisterScene("UIG_PlayingScene", UIG_PlayingScene);
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
-            Engine.RegisterScene("UII_PlayingScene", null);
+            Engine.RegisterScene("UII_PlayingScene", UII_PlayingScene);
             Engine.RegisterScene("UIJ_PlayingScene", null);
             Engine.RegisterScene("UI0_PlayingScene", null);
         }

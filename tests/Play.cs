@@ -44,6 +44,17 @@ namespace Musync.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
+        // The play clock counts ticks of 100 ns. A touch lands on a note when PlayTicks + JudgeCompensate (-43 ms)
+        // meets the note's time (display -1 ms): OnTime after it.
+        protected const long Second = 10000000L, Frame = 166666L, OnTime = 420000L;
+
+        /// <summary>Runs frames until the play clock is within a frame of the ticks, then touches x (held the given seconds while it moves to x2).</summary>
+        protected static void TouchAt(BMSLib.IBMSPlayer player, long ticks, float x, float seconds = 0, float x2 = -1)
+        {
+            while (player.PlayTicks + Frame < ticks) Engine.Frame();
+            Commands.Touch(x, 500, (int)(seconds * 60), x2 < 0 ? x : x2, 500);
+        }
+
         public void Dispose()
         {
             Engine.Reset();
