@@ -65,18 +65,18 @@ namespace Musync.Tests
         public void ScriptedPlayEndsInItsSettlement()
         {
             var core = CarrySong();
-            StartPlay<UIH_SongPlayer>("UIH_PlayingScene");
-            Run("wait 6.57", "touch 400 500",                   // 1 s: EX
-                "wait 0.54", "touch 1500 500",                  // 1.5 s, late: Exact; the 2 s note passes: Miss
-                "wait 0.9", "touch 1500 500",                   // 2.5 s: EX
-                "wait 0.47", "touch 400 500 1.2",               // long note held to its end: EX
-                "wait 0.9", "touch 1500 500",                   // 5 s, late: Right
-                "wait 0.35", "touch 400 500");                  // 5.5 s: EX
+            var player = StartPlay<UIH_SongPlayer>("UIH_PlayingScene");
+            TouchAt(player, Second + OnTime, 400);                          // EX
+            TouchAt(player, Second * 3 / 2 + OnTime + 400000, 1500);        // Exact (40 ms late); the 2 s note passes: Miss
+            TouchAt(player, Second * 5 / 2 + OnTime, 1500);                 // EX
+            TouchAt(player, 3 * Second + OnTime, 400, 1.2f);                // long note held to its end: EX
+            TouchAt(player, 5 * Second + OnTime + 1100000, 1500);           // Right (110 ms late)
+            TouchAt(player, Second * 11 / 2 + OnTime, 400);                 // EX
             RunUntilLoad("SettlementScene");
             var s = UnityEngine.Object.FindObjectOfType<SettlementController>();
             Assert.Equal(new[] { 4, 1, 0, 1, 1 }, new[] { s.exRenderers, s.exactRenderers, s.greatRenderers, s.rightRenderers, s.missRenderers }.Select(Shown));
-            Assert.Equal(17, Shown(s.comboRenderers));
-            Assert.Equal(8179, Shown(s.syncRenderers));         // 5000 × 5.5/7 judged + 5000 × 17/20 combo
+            Assert.Equal(17, Shown(s.comboRenderers));                      // from the 2.5 s note on
+            Assert.Equal(8179, Shown(s.syncRenderers));                     // 5000 × 5.5/7 judged + 5000 × 17/20 combo
             Assert.Equal("rankGradeSprites[2]", s.rankGradeRenderer.sprite.name);
             Assert.Equal(new[] { "easyHardModeSprites[2]", "cmb_flash" }, new[] { s.hardModeRenderer.sprite.name, s.bgRenderer.sprite.name });
             Assert.True(s.newRecordRenderer.gameObject.activeInHierarchy);
