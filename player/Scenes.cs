@@ -13,7 +13,7 @@ namespace Musync.Player
             Engine.RegisterScene("SelectSongScene", null);
             Engine.RegisterScene("ShopScene", ShopScene);
             Engine.RegisterScene("DownloadAssetBundleScene", null);
-            Engine.RegisterScene("SettlementScene", null);
+            Engine.RegisterScene("SettlementScene", SettlementScene);
             Engine.RegisterScene("UIA_PlayingScene", UIA_PlayingScene);
             Engine.RegisterScene("UIB_PlayingScene", UIB_PlayingScene);
             Engine.RegisterScene("UIC_PlayingScene", null);
