@@ -31,6 +31,8 @@ namespace Musync.Tests
             player = StartPlay<UIB_SongPlayer>("UIB_PlayingScene");
             var weather = player.weatherController;
             Assert.Equal(weather.bgStore[1], weather.bgSpriteRenderer.sprite);    // DefaultWeatherUIB dawn
+            RunTo(player, 6 * Second + Second / 2);
+            Assert.Equal(weather.bgStore[4], weather.bgSpriteRenderer.sprite);    // WeatherBg at 5-6 s
             RunTo(player, 9 * Second + Second / 2);
             Assert.Equal(2, weather.currentSeasonIndex);
             Assert.Equal(weather.bgStore[2], weather.bgSpriteRenderer.sprite);

@@ -301,6 +301,7 @@ public class UIB_WeatherController : MonoBehaviour
         }
         inited = true;
         bgIndices.Clear();
+        for (int i = 0; i < bgStore.Length; i++) bgIndices[bgStore[i].name] = i;
     }
 }
 
