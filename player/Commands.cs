@@ -86,12 +86,21 @@ namespace Musync.Player
             foreach (var go in Engine.Objects.Where(o => o.activeInHierarchy))
                 foreach (var c in go.GetComponents<Component>())
                 {
+                    if (c is Graphic && !OnCanvas(go)) continue;
                     if (c is Text text && text.enabled && text.text != "") sb.Append("  ").Append(go.name).Append(": \"").Append(text.text.Replace("\n", "\\n")).Append("\"\n");
                     else if (c is SpriteRenderer sr && sr.enabled && sr.sprite) sb.Append("  ").Append(go.name).Append(": ").Append(sr.sprite.name).Append('\n');
                     else if (c is Image image && image.enabled && image.sprite) sb.Append("  ").Append(go.name).Append(": ").Append(image.sprite.name).Append('\n');
                     else if (c is Animator animator && animator.enabled && animator.state != "") sb.Append("  ").Append(go.name).Append(": ").Append(animator.state).Append('\n');
                 }
             return sb.ToString();
+        }
+
+        /// <summary>UI shows only while no canvas above it is disabled.</summary>
+        static bool OnCanvas(GameObject go)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+                if (t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return false;
+            return true;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Musync.Player
         {
             Engine.RegisterScene("LoginScene", null);
             Engine.RegisterScene("SplashScene", SplashScene);
-            Engine.RegisterScene("SelectSongScene", null);
+            Engine.RegisterScene("SelectSongScene", SelectSongScene);
             Engine.RegisterScene("ShopScene", null);
             Engine.RegisterScene("DownloadAssetBundleScene", null);
             Engine.RegisterScene("SettlementScene", null);

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -12,9 +11,9 @@ namespace Musync.Tests
             Start("SplashScene");
             Run("wait 0.05");
             Assert.NotNull(GameObject.Find("ComeFromSplash"));
-            var e = Assert.Throws<InvalidOperationException>(() => Run("wait 1"));
-            Assert.Contains("SelectSongScene", e.Message);
+            Run("wait 1");
             Assert.Equal(new[] { "SplashScene", "SelectSongScene" }, Engine.LoadedScenes);
+            Assert.Null(GameObject.Find("ComeFromSplash"));
         }
     }
 }

@@ -66,7 +66,8 @@ public class CriAtom : MonoBehaviour
         return sheets.TryGetValue(name, out var sheet) ? sheet : null;
     }
 
-    public static void RemoveCueSheet(string name) { sheets.Remove(name); }
+    /// <summary>An unknown (or null) name removes nothing, as CRI does.</summary>
+    public static void RemoveCueSheet(string name) { if (name != null) sheets.Remove(name); }
 }
 
 public static class CriAtomExLatencyEstimator

@@ -55,6 +55,15 @@ public class FingerGestures : MonoBehaviour
             Send("OnDrag", new DragGesture { Fingers = fingers, Position = touch.position, Phase = ContinuousGesturePhase.Started });
         }
         bool ended = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+        var move = new Vector2(touch.position.x - start.x, touch.position.y - start.y);
+        // A quick move is a swipe, recognized as the finger lifts and sent before the drag ends.
+        if (ended && moved && move.x * move.x + move.y * move.y >= SwipeMinDistance * SwipeMinDistance && heldTime <= SwipeMaxDuration)
+            Send("OnSwipe", new SwipeGesture
+            {
+                Fingers = fingers, Position = touch.position, Move = move,
+                Velocity = Mathf.Sqrt(move.x * move.x + move.y * move.y) / Mathf.Max(heldTime, Time.deltaTime),
+                Direction = Mathf.Abs(move.x) >= Mathf.Abs(move.y) ? (move.x > 0 ? SwipeDirection.Right : SwipeDirection.Left) : (move.y > 0 ? SwipeDirection.Up : SwipeDirection.Down)
+            });
         if (moved)
             Send("OnDrag", new DragGesture { Fingers = fingers, Position = touch.position, DeltaMove = delta, Phase = ended ? ContinuousGesturePhase.Ended : ContinuousGesturePhase.Updated });
         else if (!longPressed && heldTime >= LongPressDuration)
@@ -64,15 +73,7 @@ public class FingerGestures : MonoBehaviour
         }
         if (!ended) return;
         down = false;
-        var move = new Vector2(touch.position.x - start.x, touch.position.y - start.y);
         if (!moved) Send("OnTap", new TapGesture { Fingers = fingers, Position = touch.position });
-        else if (move.x * move.x + move.y * move.y >= SwipeMinDistance * SwipeMinDistance && heldTime <= SwipeMaxDuration)
-            Send("OnSwipe", new SwipeGesture
-            {
-                Fingers = fingers, Position = touch.position, Move = move,
-                Velocity = Mathf.Sqrt(move.x * move.x + move.y * move.y) / Mathf.Max(heldTime, Time.deltaTime),
-                Direction = Mathf.Abs(move.x) >= Mathf.Abs(move.y) ? (move.x > 0 ? SwipeDirection.Right : SwipeDirection.Left) : (move.y > 0 ? SwipeDirection.Up : SwipeDirection.Down)
-            });
     }
 
     void Send(string message, params object[] args)

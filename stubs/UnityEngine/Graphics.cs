@@ -98,7 +98,9 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public string text { get; set; } = "";
+        string textValue = "";
+        /// <summary>Null is kept as "", as Unity's Text does.</summary>
+        public string text { get { return textValue; } set { textValue = value ?? ""; } }
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
         public float lineSpacing { get; set; } = 1;

@@ -56,6 +56,8 @@ public class INModeScript : MonoBehaviour
         inPackage = package;
         package.Reset(inCore);
         package.ShowSongInfoImmediately();
+        // IN 的云层与音效在进入 IN 难度前未激活
+        inModeLightScript.gameObject.SetActive(true);
         inModeLightScript.EnterInModeLight();
         PlayerPrefs.SetInt("IsHard", 2);
         Debug.Log("IN mode " + inCore.RealName);
