@@ -141,7 +141,7 @@ namespace Musync.Tests
             Run("click ShopController.Back");
             Assert.True(shop.backPanel.gameObject.activeSelf);
             Assert.False(shop.itemPanel.gameObject.activeSelf);
-            Assert.Equal("Really buy nothing?", shop.itemInfoTexts[6].text);
+            Assert.Equal(MultilingualText.lt("真的什么都不买吗"), shop.itemInfoTexts[6].text);
             Run("click ShopController.LookAgain", "wait 1");
             Assert.Equal(new[] { "ShopScene", "ShopScene" }, Engine.LoadedScenes);
             shop = Object.FindObjectOfType<ShopController>();
