@@ -16,7 +16,7 @@ namespace Musync.Player
             Engine.RegisterScene("SettlementScene", null);
             Engine.RegisterScene("UIA_PlayingScene", UIA_PlayingScene);
             Engine.RegisterScene("UIB_PlayingScene", null);
-            Engine.RegisterScene("UIC_PlayingScene", null);
+            Engine.RegisterScene("UIC_PlayingScene", UIC_PlayingScene);
             Engine.RegisterScene("UID_PlayingScene", null);
             Engine.RegisterScene("UIE_PlayingScene", UIE_PlayingScene);
             Engine.RegisterScene("ALVOVIO_PlayingScene", null);

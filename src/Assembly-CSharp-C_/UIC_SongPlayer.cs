@@ -524,6 +524,7 @@ public class UIC_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 		}
 		enabled = true;
 		start = true;
+		weatherController.StartPlay();
 		Debug.Log((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
 		StartCoroutine(EnteringEffect());
 
