@@ -17,7 +17,7 @@ namespace Musync.Player
             Engine.RegisterScene("UIA_PlayingScene", UIA_PlayingScene);
             Engine.RegisterScene("UIB_PlayingScene", null);
             Engine.RegisterScene("UIC_PlayingScene", null);
-            Engine.RegisterScene("UID_PlayingScene", null);
+            Engine.RegisterScene("UID_PlayingScene", UID_PlayingScene);
             Engine.RegisterScene("UIE_PlayingScene", UIE_PlayingScene);
             Engine.RegisterScene("ALVOVIO_PlayingScene", null);
             Engine.RegisterScene("UIG_PlayingScene", UIG_PlayingScene);

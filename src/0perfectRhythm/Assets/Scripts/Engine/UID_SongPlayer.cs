@@ -352,7 +352,7 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 			} else if (key.Equals ("WAV")) {
 				string wavNumberString = oneLine [1];
 				string wavString = oneLine [2];
-				cueSheet.acb.GetCueInfo (wavString, ref cueInfo);
+				cueSheet.acb.GetCueInfo (wavString, out cueInfo);
 				if (cueInfo.length > 0) {
 					wavFileNames.Add (wavNumberString, wavString);
 					if (string.IsNullOrEmpty (bgmId) || cueInfo.length / 1000 > bgmLength) {
@@ -500,6 +500,7 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 
 		enabled = true;
 		start = true;
+		weatherController.StartPlay ();
 		Debug.Log ((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
 		StartCoroutine (EnteringEffect ());
 		StartCoroutine (DimingInPauseButton (5f, 1f));
