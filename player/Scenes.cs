@@ -19,7 +19,7 @@ namespace Musync.Player
             Engine.RegisterScene("UIC_PlayingScene", null);
             Engine.RegisterScene("UID_PlayingScene", null);
             Engine.RegisterScene("UIE_PlayingScene", UIE_PlayingScene);
-            Engine.RegisterScene("ALVOVIO_PlayingScene", null);
+            Engine.RegisterScene("ALVOVIO_PlayingScene", ALVOVIO_PlayingScene);
             Engine.RegisterScene("UIG_PlayingScene", UIG_PlayingScene);
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
             Engine.RegisterScene("UII_PlayingScene", UII_PlayingScene);

@@ -564,6 +564,7 @@ public class ALVOVIO_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.IT
 
         enabled = true;
         start = true;
+        weatherController.StartPlay();
         UnityEngine.Debug.Log((songInfoCore != null ? songInfoCore.RealName : string.Empty) + " start play");
         StartCoroutine(EnteringEffect());
         StartCoroutine(DimingInPauseButton(5f, 1f));
