@@ -24,7 +24,7 @@ namespace Musync.Player
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
             Engine.RegisterScene("UII_PlayingScene", UII_PlayingScene);
             Engine.RegisterScene("UIJ_PlayingScene", null);
-            Engine.RegisterScene("UI0_PlayingScene", null);
+            Engine.RegisterScene("UI0_PlayingScene", UI0_PlayingScene);
         }
     }
 }

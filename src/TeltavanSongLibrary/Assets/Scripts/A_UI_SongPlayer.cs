@@ -323,10 +323,10 @@ public class UI0_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
                 if (cueInfo.length > 0)
                 {
                     wavFileNames.Add(wavName, wavFileName);
-                    if (string.IsNullOrEmpty(bgmId) || cueInfo.length * 10000 > bgmLength)
+                    if (string.IsNullOrEmpty(bgmId) || cueInfo.length / 1000 > bgmLength)
                     {
                         bgmId = wavFileName;
-                        bgmLength = cueInfo.length * 10000;
+                        bgmLength = cueInfo.length / 1000;
                     }
                 }
             }
@@ -522,6 +522,7 @@ public class UI0_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
         }
         #endregion
         NoteEnterUpdate();
+        TouchButtonClass.UpdateTouchs();
         TouchButtonClass.UpdateButtons();
         KartunPatchV1();
     }
