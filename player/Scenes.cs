@@ -23,7 +23,7 @@ namespace Musync.Player
             Engine.RegisterScene("UIG_PlayingScene", UIG_PlayingScene);
             Engine.RegisterScene("UIH_PlayingScene", UIH_PlayingScene);
             Engine.RegisterScene("UII_PlayingScene", UII_PlayingScene);
-            Engine.RegisterScene("UIJ_PlayingScene", null);
+            Engine.RegisterScene("UIJ_PlayingScene", UIJ_PlayingScene);
             Engine.RegisterScene("UI0_PlayingScene", null);
         }
     }

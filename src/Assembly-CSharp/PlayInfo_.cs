@@ -26,6 +26,7 @@ public enum UIJ_CallBangState
     舒缓,
     静止,
     关,
+    变化
 }
 public struct PlayInfo
 {

@@ -6,6 +6,8 @@ public class UIJ_WeatherController : MonoBehaviour
 {
     public UIJ_SongPlayer songPlayer;
 
+    public UIJ_NoteFactory noteFactory;
+
     private int weatherIndex;
 
     private List<WeatherEntity> weatherList = new List<WeatherEntity>();

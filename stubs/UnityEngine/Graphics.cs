@@ -139,12 +139,19 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.Video
 {
+    // A movie asset: only its length in seconds.
+    public class VideoClip : Object { public double length; }
+
+    // Plays its clip in real time: isPlaying until the clip's length has passed or Stop (Play while playing goes on);
+    // no clip, nothing plays.
     public class VideoPlayer : Behaviour
     {
-        public bool isPlaying { get; private set; }
+        public VideoClip clip;
+        float endTime;
+        public bool isPlaying { get { return Time.realtimeSinceStartup < endTime; } }
         public void Prepare() { }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { if (!isPlaying) endTime = clip != null ? Time.realtimeSinceStartup + (float)clip.length : 0; }
+        public void Stop() { endTime = 0; }
     }
 }
 

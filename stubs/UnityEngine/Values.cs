@@ -186,10 +186,14 @@ namespace UnityEngine
         public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
+    public enum WrapMode { Default = 0, Loop = 2 }
+
     public class AnimationCurve
     {
         readonly List<Keyframe> keys = new List<Keyframe>();
         public int length { get { return keys.Count; } }
+        /// <summary>After the last key: Loop starts again from the first; any other mode holds the last value.</summary>
+        public WrapMode postWrapMode { get; set; }
         public Keyframe this[int i] { get { return keys[i]; } }
 
         public int AddKey(Keyframe key)
@@ -207,6 +211,8 @@ namespace UnityEngine
         public float Evaluate(float time)
         {
             if (keys.Count == 0) return 0;
+            float span = keys[keys.Count - 1].time - keys[0].time;
+            if (postWrapMode == WrapMode.Loop && span > 0 && time > keys[0].time) time = keys[0].time + (time - keys[0].time) % span;
             if (time <= keys[0].time) return keys[0].value;
             for (int i = 1; i < keys.Count; i++)
                 if (time <= keys[i].time)
