@@ -8,7 +8,9 @@ namespace Musync.Player
     {
         public static void Register()
         {
-            Engine.RegisterScene("LoginScene", null);
+            Engine.RegisterScene("LoginScene", LoginScene);
+            // the iOS build's first scene (its index 0, in place of LoginScene); start it by name here
+            Engine.RegisterScene("CheckUpdateScene", CheckUpdateScene);
             Engine.RegisterScene("SplashScene", SplashScene);
             Engine.RegisterScene("SelectSongScene", null);
             Engine.RegisterScene("ShopScene", ShopScene);

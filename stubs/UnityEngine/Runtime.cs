@@ -276,11 +276,20 @@ namespace UnityEngine
         public void AddField(string fieldName, string value, Encoding e) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
     }
 
-    /// <summary>Real HTTP through HttpClient (HTTP_PROXY applies), and file://.</summary>
+    /// <summary>
+    /// Real HTTP, and file://. A request goes through the proxy that env HTTP_PROXY names when it is made (the
+    /// stand-in servers, stubs/Server): an http address through HttpClient; an https address as a plain-HTTP proxy
+    /// request (the whole https address on the request line, no CONNECT tunnel: no TLS can be served here), which
+    /// the stand-in server answers. The servers are on this machine, so the game's first look at isDone waits for
+    /// the answer (up to the timeout) and logs it.
+    /// </summary>
     public sealed class WWW : YieldInstruction
     {
-        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        static readonly TimeSpan timeout = TimeSpan.FromSeconds(10);
+        static readonly HttpClient client = new HttpClient { Timeout = timeout };
+        static readonly Dictionary<string, HttpClient> proxied = new Dictionary<string, HttpClient>();
         readonly Task<byte[]> task;
+        bool logged;
 
         public WWW(string url) : this(url, null) { }
 
@@ -288,21 +297,72 @@ namespace UnityEngine
         {
             this.url = url;
             if (url.StartsWith("file://")) { task = Task.FromResult(System.IO.File.ReadAllBytes(url.Substring(7))); return; }
-            task = Fetch(url, form);
+            task = Task.Run(() => Fetch(url, form));
         }
 
         static async Task<byte[]> Fetch(string url, WWWForm form)
         {
-            var response = form == null ? await client.GetAsync(url) : await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
+            var proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
+            if (!string.IsNullOrEmpty(proxy) && url.StartsWith("https://")) return await ProxyRequest(new Uri(proxy), url, form);
+            var http = Client(proxy);
+            var response = form == null ? await http.GetAsync(url) : await http.PostAsync(url, new FormUrlEncodedContent(form.fields));
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsByteArrayAsync();
         }
 
+        static HttpClient Client(string proxy)
+        {
+            if (string.IsNullOrEmpty(proxy)) return client;
+            lock (proxied)
+            {
+                if (!proxied.TryGetValue(proxy, out var c))
+                    proxied[proxy] = c = new HttpClient(new HttpClientHandler { Proxy = new System.Net.WebProxy(proxy) }) { Timeout = timeout };
+                return c;
+            }
+        }
+
+        // The whole request on one connection that the proxy closes after its answer.
+        static async Task<byte[]> ProxyRequest(Uri proxy, string url, WWWForm form)
+        {
+            var body = form == null ? new byte[0] : await new FormUrlEncodedContent(form.fields).ReadAsByteArrayAsync();
+            var head = (form == null ? "GET " : "POST ") + url + " HTTP/1.1\r\nHost: " + new Uri(url).Authority
+                + "\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n";
+            using (var cancel = new System.Threading.CancellationTokenSource(timeout))
+            using (var tcp = new System.Net.Sockets.TcpClient())
+            {
+                await tcp.ConnectAsync(proxy.Host, proxy.Port, cancel.Token);
+                var stream = tcp.GetStream();
+                await stream.WriteAsync(Encoding.ASCII.GetBytes(head).Concat(body).ToArray(), cancel.Token);
+                var answer = new MemoryStream();
+                await stream.CopyToAsync(answer, cancel.Token);
+                var bytes = answer.ToArray();
+                var text = Encoding.ASCII.GetString(bytes);
+                int end = text.IndexOf("\r\n\r\n");
+                if (end < 0) throw new HttpRequestException("no answer from the proxy");
+                var status = text.Substring(0, text.IndexOf("\r\n")).Split(' ', 2)[1];
+                if (!status.StartsWith("2")) throw new HttpRequestException("Response status code does not indicate success: " + status + ".");
+                return bytes.Skip(end + 4).ToArray();
+            }
+        }
+
         public string url { get; }
-        public bool isDone { get { return task.IsCompleted; } }
+
+        public bool isDone
+        {
+            get
+            {
+                if (logged) return true;
+                try { task.Wait(timeout); } catch (AggregateException) { }
+                if (!task.IsCompleted) return false;
+                logged = true;
+                Debug.Log("[WWW] " + url + ": " + (task.IsCompletedSuccessfully ? task.Result.Length + " bytes" : error));
+                return true;
+            }
+        }
+
         public float progress { get { return isDone ? 1 : 0; } }
-        public string error { get { return task.IsFaulted ? task.Exception.GetBaseException().Message : null; } }
-        public byte[] bytes { get { return isDone && !task.IsFaulted ? task.Result : new byte[0]; } }
+        public string error { get { return task.IsFaulted ? task.Exception.GetBaseException().Message : task.IsCanceled ? "timed out" : null; } }
+        public byte[] bytes { get { return isDone && task.IsCompletedSuccessfully ? task.Result : new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
     }
 
