@@ -70,5 +70,18 @@ namespace Musync.Tests
             Run("wait 5.2", "key jStart", "key jb2");
             RunUntilLoad("SelectSongScene", 600);
         }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MetronomeFigureShowsOnlyWhenOwned(bool owned)
+        {
+            PlayerPrefs.SetString("MetronomeSquipment", "JPQ01");
+            if (owned) UserMemory.AddPurchaseId("JPQ01");
+            player = StartPlay<UIH_SongPlayer>("UIH_PlayingScene");
+            RunTo(player, 0);
+            var figure = GameObject.Find("metronomePeople");
+            Assert.Equal(owned, figure != null && figure.GetComponent<MetronomePeopleScript>().metronomeImage.sprite != null);
+        }
     }
 }

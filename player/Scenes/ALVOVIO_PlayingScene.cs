@@ -59,6 +59,7 @@ namespace Musync.Player
             var stars = Build.Fill(Build.Add<ALVOVIO_BeatStarScript>("beatStar"), "starTrans", 3);
             SerializedField(stars, "songPlayer").SetValue(stars, player);
             stars.changeRange = new Vector3(10f, 10f, 0);
+            MetronomePeople();
         }
 
         /// <summary>A field that the scene file sets and the script keeps private ([SerializeField]).</summary>

@@ -38,6 +38,7 @@ namespace Musync.Player
             var buttonEffect = Build.Fill(Build.Add<UI0_ButtonEffectScript>("buttonEffect"), "buttonSignByTrack", 9, "buttonSignInvByTrack", 9,
                 "buttonSignSprites", 12, "buttonEffects", 8, "buttonEffectScales", 8, "buttonEffectContents", 8, "trackIntervalLines", 8);
             foreach (int track in new[] { 0, 1, 8 }) buttonEffect.buttonSignByTrack[track] = buttonEffect.buttonSignInvByTrack[track] = null; // six buttons: tracks 2-7
+            MetronomePeople();
         }
 
         static GameObject UI0_LongNotePrefab(string name)

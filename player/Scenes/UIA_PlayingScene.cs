@@ -46,6 +46,7 @@ namespace Musync.Player
             player.weatherController.songPlayer = player;
             Build.Fill(Build.Add<UIA_JudgeLineScript>("judgeLine")).songPlayer = player;
             Build.Fill(Build.Add<UIA_LightShineScript>("lightShine"), "sprites", 2);
+            MetronomePeople();
         }
     }
 }

@@ -85,6 +85,7 @@ namespace Musync.Player
             enter.songPlayer = player;
             enter.selectedSongBgRenderer = player.selectedSongBgRenderer;
             Build.Fill(enter);
+            MetronomePeople();
         }
     }
 }

@@ -66,6 +66,7 @@ namespace Musync.Player
                 ocean.animals[i] = animal.gameObject;
             }
             Build.Fill(ocean);
+            MetronomePeople();
         }
     }
 }

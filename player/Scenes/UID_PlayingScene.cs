@@ -58,6 +58,7 @@ namespace Musync.Player
                 mountains.overLine = -500;
                 mountains.thickness = 3000;
             }
+            MetronomePeople();
         }
     }
 }

@@ -47,6 +47,7 @@ namespace Musync.Player
             player.backgroundPeopleScript.songPlayer = player;
             player.weatherController = Build.Add<UIE_WeatherController>("weatherController");
             player.weatherController.songPlayer = player;
+            MetronomePeople();
         }
     }
 }

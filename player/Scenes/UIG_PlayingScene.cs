@@ -38,6 +38,7 @@ namespace Musync.Player
             foreach (var movie in player.movieController.bgMoviePlayers) movie.With<MeshRenderer>();
             player.weatherController = Build.Add<UIG_WeatherController>("weatherController");
             player.weatherController.songPlayer = player;
+            MetronomePeople();
         }
     }
 }

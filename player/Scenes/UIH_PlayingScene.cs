@@ -37,6 +37,7 @@ namespace Musync.Player
             player.movieController = Build.Fill(Build.Add<UIH_MovieController>("movieController"));
             player.weatherController = Build.Add<UIH_WeatherController>("weatherController");
             player.weatherController.songPlayer = player;
+            MetronomePeople();
         }
     }
 }

@@ -44,6 +44,7 @@ namespace Musync.Player
             player.movieController = Build.Fill(Build.Add<UII_MovieController>("movieController"));
             player.weatherController = Build.Add<UII_WeatherController>("weatherController");
             player.weatherController.songPlayer = player;
+            MetronomePeople();
         }
     }
 }

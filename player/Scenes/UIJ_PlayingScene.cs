@@ -60,6 +60,7 @@ namespace Musync.Player
             tunnel.tunnelPrefabs = new[] { Engine.MakePrefab(new GameObject("tunnel")) };
             tunnel.tunnelPrefabs[0].AddComponent<SpriteRenderer>();
             Build.Fill(tunnel);
+            MetronomePeople();
         }
 
         // An arm (shoulder, arm, hand) holding a light stick, with a swing on z for each state but 关 (off).
