@@ -59,6 +59,9 @@ namespace Musync.Player
             var stars = Build.Fill(Build.Add<ALVOVIO_BeatStarScript>("beatStar"), "starTrans", 3);
             SerializedField(stars, "songPlayer").SetValue(stars, player);
             stars.changeRange = new Vector3(10f, 10f, 0);
+            var pencils = Build.Add<ALVOVIO_PencilController>("pencilController");
+            pencils.songPlayer = player;
+            pencils.beatPeoples = new[] { Build.Fill(Build.Add<ALVOVIO_PencilScript>("beatPeoples[0]", pencils)), Build.Fill(Build.Add<ALVOVIO_PencilScript>("beatPeoples[1]", pencils)) };
             MetronomePeople();
         }
 
