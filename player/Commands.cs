@@ -59,23 +59,25 @@ namespace Musync.Player
         {
             int dot = target.LastIndexOf('.');
             string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-            var component = Engine.Objects.SelectMany(o => o.GetComponents<Component>())
-                .OrderByDescending(c => c.gameObject.activeInHierarchy)
-                .FirstOrDefault(c => c.GetType().Name == typeName);
-            if (component == null) { Console.WriteLine("click: no " + typeName + " in the scene"); return; }
             int argCount = arg == null ? 0 : 1;
-            var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == argCount);
-            if (method == null) { Console.WriteLine("click: no " + target + " with " + argCount + " argument(s)"); return; }
-            var args = argCount == 0 ? new object[0] : new[] { Convert(arg, method.GetParameters()[0].ParameterType) };
+            // Class: a component type, or else a shown object by name (one button of several alike); Method: or a property
+            var named = GameObject.Find(typeName);
+            var found = (from c in Engine.Objects.SelectMany(o => o.GetComponents<Component>()).OrderByDescending(c => c.gameObject.activeInHierarchy)
+                         where c.GetType().Name == typeName || named != null && c.gameObject == named
+                         from m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                         where (m.Name == methodName || m.Name == "set_" + methodName) && m.GetParameters().Length == argCount
+                         select new { c, m }).FirstOrDefault();
+            if (found == null) { Console.WriteLine("click: no " + target + " with " + argCount + " argument(s) in the scene"); return; }
+            var args = argCount == 0 ? new object[0] : new[] { Convert(arg, found.m.GetParameters()[0].ParameterType) };
             Console.WriteLine("[click] " + target + (arg == null ? "" : " " + arg));
-            try { method.Invoke(component, args); }
+            try { found.m.Invoke(found.c, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
         static object Convert(string arg, Type type)
         {
             if (type.IsEnum) return Enum.Parse(type, arg);
+            if (typeof(Component).IsAssignableFrom(type)) return GameObject.Find(arg)?.GetComponent(type);
             return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
         }
 

@@ -18,6 +18,7 @@ namespace Musync.Tests
             Environment.SetEnvironmentVariable("MUSYNC_DATA", data);
             Engine.Reset();
             UserMemory.SwitchUserMemory();
+            AdvSettingScript.ChooseSceneInt = 0;    // as the game starts; a song select before sets it from the save
             if (!registered) Scenes.Register();
             registered = true;
         }

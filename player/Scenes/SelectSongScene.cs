@@ -7,7 +7,7 @@ namespace Musync.Player
     public static partial class Scenes
     {
         // Song select: the tiles are clones of the SongInfoPackage prefab; the speed panel's canvas holds the
-        // advanced settings, whose theme panel holds the 16 little settings.
+        // advanced settings, whose theme panel holds the 17 little settings.
         static void SelectSongScene()
         {
             var camera = Build.Add<Camera>("Main Camera");
@@ -99,6 +99,7 @@ namespace Musync.Player
             Under(speed.helpLables[2], speed.displayHelpTexts);
             Under(speed.helpLables[3], speed.judgeHelpTexts);
             foreach (var label in speed.helpLables) label.SetActive(false);
+            speed.images[33].sprite = new Sprite("unlockTheme");
             speed.advSettingScript = AdvSetting(controller, speed.selectSpeedCanvas, eventSystem);
             return speed;
         }
@@ -109,23 +110,31 @@ namespace Musync.Player
             adv.selectSongController = controller;
             adv.eventSystemUI = eventSystem;
             Build.Fill(adv, "panels", 16, "buttons", 8, "images", 14, "numberSprites", 10, "vibrationModeSprites", 2);
+            // the signs before the digits of display [0..5] and judge [6..10] (a bar on the minus makes the plus)
+            adv.images[0].sprite = adv.images[6].sprite = new Sprite("minus");
+            adv.images[5].sprite = adv.images[10].sprite = new Sprite("plusBar");
+            adv.images[11].sprite = adv.vibrationModeSprites[0];
             // the theme panel [2] and its lock [1] open together in a holder; the scenes' panels [4..15] inside [2]
             var holder = new GameObject("sceneSetting").transform;
             holder.parent = adv.transform;
             adv.panels[1].parent = holder;
+            adv.panels[1].gameObject.AddComponent<Image>().sprite = new Sprite("sceneSettingLock");
             adv.panels[2].parent = holder;
             for (int i = 4; i < 16; i++) adv.panels[i].parent = adv.panels[2];
             holder.gameObject.SetActive(false);
 
             string[] scenes = { "NoUse", "UIA_PlayingScene", "UIB_PlayingScene", "UIC_PlayingScene", "UID_PlayingScene", "UIE_PlayingScene",
                 "ALVOVIO_PlayingScene", "UIG_PlayingScene", "UIH_PlayingScene", "UII_PlayingScene", "UIJ_PlayingScene", "Random" };
-            // name, panel (scene index + 4), option count; [0] chooses the scene, [15] is the random flag
+            // name, panel (scene index + 4), option count. [0] chooses the scene (the play scenes read the first saved
+            // value as "song default"); [15] is the random flag, shown in Random's panel: AdvSettingScript fixes only
+            // that index. Each of the 15 keys the play scenes read has its setting, so UIJ's colour comes after it.
             var settings = new[]
             {
                 ("ChooseSceneSetting", 2, 12), ("UIA_tunnelSetting", 5, 2), ("UIA_cameraSetting", 5, 2), ("UIB_weatherSetting", 6, 5),
                 ("UIB_cloudSetting", 6, 2), ("UIC_curtainSetting", 7, 2), ("UIC_animalSetting", 7, 2), ("UID_mountainSetting", 8, 2),
                 ("UIE_moveSetting", 9, 2), ("UIE_kitchenSetting", 9, 2), ("UIH_cameraSetting", 12, 2), ("UIH_pvSetting", 12, 3),
-                ("UII_filterRbgSetting", 13, 5), ("UII_pvSetting", 13, 2), ("UIJ_CallBangState", 14, 7), ("RandomSceneSetting", 2, 2),
+                ("UII_filterRbgSetting", 13, 5), ("UII_pvSetting", 13, 2), ("UIJ_CallBangState", 14, 8), ("RandomSceneSetting", 15, 2),
+                ("UIJ_ColorSetting", 14, 8),
             };
             adv.littleSettings = new SceneLittleSettingScript[settings.Length];
             for (int i = 0; i < settings.Length; i++)
