@@ -14,7 +14,7 @@ namespace Musync.Player
             Engine.RegisterScene("SplashScene", SplashScene);
             Engine.RegisterScene("SelectSongScene", SelectSongScene);
             Engine.RegisterScene("ShopScene", ShopScene);
-            Engine.RegisterScene("DownloadAssetBundleScene", null);
+            Engine.RegisterScene("DownloadAssetBundleScene", DownloadAssetBundleScene);
             Engine.RegisterScene("SettlementScene", SettlementScene);
             Engine.RegisterScene("UIA_PlayingScene", UIA_PlayingScene);
             Engine.RegisterScene("UIB_PlayingScene", UIB_PlayingScene);

@@ -1,32 +1,14 @@
 using System;
 using System.IO;
 using Musync.Player;
-using Musync.Server;
 using UnityEngine;
 using Xunit;
 
 namespace Musync.Tests
 {
     // The start: build index 0 with the game server's stand-in, the version checks, and the iOS boot scene.
-    public class LoginTests : Play, IDisposable
+    public class LoginTests : Play
     {
-        static readonly string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
-        StandInServer server;
-
-        /// <summary>A stand-in server of this test's own, answering from the folder (default: its own answers), as HTTP_PROXY.</summary>
-        void Serve(string answers = null)
-        {
-            server = new StandInServer(0, answers);
-            Environment.SetEnvironmentVariable("HTTP_PROXY", server.Address);
-        }
-
-        void IDisposable.Dispose()
-        {
-            server?.Dispose();
-            Environment.SetEnvironmentVariable("HTTP_PROXY", proxy);
-            Dispose();
-        }
-
         static string Answer(string file) { return Path.Combine(AppContext.BaseDirectory, "answers", file); }
 
         static string Log(Action action)

@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using Musync.Player;
+using Musync.Server;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -11,6 +12,8 @@ namespace Musync.Tests
     public abstract class Play : IDisposable
     {
         static bool registered;
+        static readonly string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
+        protected StandInServer server;
         protected readonly string data = Path.Combine(Path.GetTempPath(), "musync-test-" + Guid.NewGuid().ToString("N"));
 
         protected Play()
@@ -18,8 +21,16 @@ namespace Musync.Tests
             Environment.SetEnvironmentVariable("MUSYNC_DATA", data);
             Engine.Reset();
             UserMemory.SwitchUserMemory();
+            AssetBundleManager.assetBundleMap.Clear();  // a fresh start has no bundle loaded (Engine.Reset unloads the stand-in's)
             if (!registered) Scenes.Register();
             registered = true;
+        }
+
+        /// <summary>A stand-in server of the test's own, answering from the folder (default: its own answers), as HTTP_PROXY.</summary>
+        protected void Serve(string answers = null)
+        {
+            server = new StandInServer(0, answers);
+            Environment.SetEnvironmentVariable("HTTP_PROXY", server.Address);
         }
 
         protected static void Start(string scene) { Engine.Start(scene); }
@@ -63,8 +74,11 @@ namespace Musync.Tests
 
         public void Dispose()
         {
+            server?.Dispose();
+            Environment.SetEnvironmentVariable("HTTP_PROXY", proxy);
             Engine.Reset();
             Environment.SetEnvironmentVariable("MUSYNC_DATA", null);
+            Environment.SetEnvironmentVariable("MUSYNC_NETWORK", null);
             if (Directory.Exists(data)) Directory.Delete(data, true);
         }
     }

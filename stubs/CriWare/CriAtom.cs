@@ -1,6 +1,9 @@
 // Stand-in for CRI ADX2 (CriAtom, CriAtomSource, CriAtomEx, CriAtomCueSheet, CriAtomExAcb, CriAtomExLatencyEstimator).
 // A cue sheet is a plain text file (StreamingAssets/<name>.acb, or an absolute path): one cue a line, name, tab,
-// length in ms. A missing file gives a registered sheet whose acb is null, as CRI does. No sound is made.
+// length in ms. A name not in StreamingAssets is a downloaded song's, read from persistentDataPath/SongAcb where the
+// download scene writes it (the Android build reads all its cue sheets there: AssetBundleManager.UseObb; this host
+// keeps the package's own in place). A missing file gives a registered sheet whose acb is null, as CRI does. No
+// sound is made.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -56,6 +59,8 @@ public class CriAtom : MonoBehaviour
     public static CriAtomCueSheet AddCueSheet(string name, string acbFile, string awbFile, CriFsBinder binder = null, bool loadAwbOnMemory = false)
     {
         var path = Path.IsPathRooted(acbFile) ? acbFile : Path.Combine(Application.streamingAssetsPath, acbFile);
+        var downloaded = Path.Combine(Application.persistentDataPath, "SongAcb", acbFile);
+        if (!File.Exists(path) && File.Exists(downloaded)) path = downloaded;
         var sheet = new CriAtomCueSheet { name = name, acbFile = path, acb = CriAtomExAcb.Load(path) };
         sheets[name] = sheet;
         return sheet;

@@ -1,14 +1,22 @@
-// Stand-in for the game's servers: the game server (version, prices, product ids) and the iOS version lookup,
-// as one small HTTP proxy on 127.0.0.1. The game reaches it through HTTP_PROXY (README): a request names the
-// game's whole address on its request line (http://game-server.example:6669/..., and https://itunes.apple.com/...
-// as a plain-HTTP proxy request: see WWW in stubs/UnityEngine/Runtime.cs), and is answered by host and path from
-// the routes below. The answers are the data files in answers/; one whose file is missing answers 404.
+// Stand-in for the game's servers: the game server (version, prices, product ids), the asset server (song versions,
+// each song's AssetConfig and its files) and the iOS version lookup, as one small HTTP proxy on 127.0.0.1. The game
+// reaches it through HTTP_PROXY (README): a request names the game's whole address on its request line
+// (http://game-server.example:6669/..., and https://itunes.apple.com/... as a plain-HTTP proxy request: see WWW in
+// stubs/UnityEngine/Runtime.cs), and is answered by host and path from the routes below. The answers are the data
+// files in answers/; one whose file is missing answers 404. The asset server serves answers/assets/<bms>/, laid out
+// as the files land under persistentDataPath (Song/song_<bms>.assetbundle, SongAcb/song_<bms>.acb, ...):
+// AssetConfig_<bms> lists them with the size and MD5 each had when the server started, so a file altered after that
+// fails the game's check.
 // Start: dotnet run --project stubs/Server [-- PORT]   (port 8669 by default)
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -19,6 +27,14 @@ namespace Musync.Server
         readonly TcpListener listener;
         readonly string answers;
         readonly (string address, Func<Uri, byte[]> answer)[] routes;
+        // each asset file's size and MD5 as the server published them at its start
+        readonly Dictionary<string, (long size, string md5)> published = new Dictionary<string, (long, string)>();
+        // the AssetConfig types 1-7: where a file of each lands, around the config's path
+        static readonly (string prefix, string suffix)[] types =
+        {
+            ("/Scene/", ".assetbundle"), ("/SongBg/songBg_", ".assetbundle"), ("/SongInfo/songInfo_", ".assetbundle"),
+            ("/Song/song_", ".assetbundle"), ("/Song/previews/preview_", ".assetbundle"), ("/Text/", ".assetbundle"), ("/SongAcb/song_", ""),
+        };
 
         /// <summary>Listens on 127.0.0.1 (port 0: a free one) and answers from the folder (default: answers/ beside the program).</summary>
         public StandInServer(int port = 0, string answers = null)
@@ -32,7 +48,13 @@ namespace Musync.Server
                 // the product ids bought: none, ever (unpaid)
                 ("game-server.example:6669/musyncGrails/userProduct/getProductIdsIapppay", url => new byte[0]),
                 ("itunes.apple.com/cn/lookup", url => Answer("lookup.json")),
+                // http://assets.example/android<version>/ UpdateSong, AssetConfig_<bms>, <bms>/<file>
+                ("assets.example/android", url => Asset(url.AbsolutePath.Substring("/android".Length))),
             };
+            var assets = Path.Combine(this.answers, "assets");
+            if (Directory.Exists(assets))
+                foreach (var file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories))
+                    published[file] = (new FileInfo(file).Length, Convert.ToHexStringLower(MD5.HashData(File.ReadAllBytes(file))));
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Task.Run(Accept);
@@ -45,6 +67,29 @@ namespace Musync.Server
         {
             var path = Path.Combine(answers, file);
             return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+
+        byte[] Asset(string address)
+        {
+            var parts = address.Split('/', 2);
+            if (parts.Length < 2) return null;
+            if (parts[1] == "UpdateSong") return Answer("UpdateSong.json");
+            if (!parts[1].StartsWith("AssetConfig_")) return Answer(Path.Combine("assets", parts[1]));
+            var bms = parts[1].Substring("AssetConfig_".Length);
+            var folder = Path.Combine(answers, "assets", bms);
+            var assetBundles = new List<object>();
+            foreach (var file in published.Keys.Where(f => f.StartsWith(folder + Path.DirectorySeparatorChar)).OrderBy(f => f, StringComparer.Ordinal))
+            {
+                var path = "/" + Path.GetRelativePath(folder, file).Replace('\\', '/');
+                int type = Array.FindIndex(types, t => path.StartsWith(t.prefix) && path.EndsWith(t.suffix));
+                if (type < 0) continue;
+                var name = path.Substring(types[type].prefix.Length, path.Length - types[type].prefix.Length - types[type].suffix.Length);
+                assetBundles.Add(new Dictionary<string, object>
+                    { ["path"] = name, ["type"] = (type + 1).ToString(), ["size"] = published[file].size, ["MD5"] = published[file].md5 });
+            }
+            if (assetBundles.Count == 0) return null;
+            return JsonSerializer.SerializeToUtf8Bytes(new Dictionary<string, object>
+                { ["baseSource"] = "http://assets.example/android" + parts[0] + "/" + bms, ["assetBundles"] = assetBundles });
         }
 
         async Task Accept()

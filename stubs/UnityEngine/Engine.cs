@@ -68,7 +68,7 @@ namespace UnityEngine
             foreach (var go in objects.ToArray()) Kill(go, false);
             objects.Clear(); destroyQueue.Clear(); routines.Clear(); LoadedScenes.Clear();
             pendingScene = null; activeScene = ""; FrameCount = 0;
-            Time.Reset(); Input.Clear();
+            Time.Reset(); Input.Clear(); AssetBundle.UnloadAll();
         }
 
         /// <summary>Loads a scene at once (null: build index 0), as the program's start or the editor's Play button does.</summary>

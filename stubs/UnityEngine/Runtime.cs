@@ -199,8 +199,9 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Resources/&lt;path&gt;.txt or .bytes as a TextAsset, else &lt;path&gt;.png as a blank Sprite; null when absent.</summary>
-        public static Object Load(string path) { return (Object)LoadText(path) ?? LoadSprite(path); }
+        /// <summary>Resources/&lt;path&gt;.txt or .bytes as a TextAsset, else &lt;path&gt;.png as a blank Sprite, else the asset
+        /// of a loaded bundle built from Resources assets (see AssetBundle); null when absent.</summary>
+        public static Object Load(string path) { return (Object)LoadText(path) ?? (Object)LoadSprite(path) ?? AssetBundle.Find(path); }
 
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 
@@ -223,19 +224,43 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
     }
 
-    /// <summary>A file under persistentDataPath whose content is its main asset (a TextAsset).</summary>
+    /// <summary>
+    /// A file under persistentDataPath whose content is its main asset (a TextAsset). A file whose first line is
+    /// "UnityFS" (the signature of Unity's bundle files) was also built from assets of the game's Resources, one a
+    /// line: its path there, a tab, its text. While it is loaded, Resources.Load finds those: this is how the play
+    /// scenes, which load a chart with Resources.Load before they load the song's bundle, find a downloaded song's.
+    /// </summary>
     public class AssetBundle : Object
     {
+        static readonly List<AssetBundle> loaded = new List<AssetBundle>();
+        readonly Dictionary<string, TextAsset> assets = new Dictionary<string, TextAsset>();
+
         public Object mainAsset { get; private set; }
 
         public static AssetBundle LoadFromFile(string path)
         {
             if (!System.IO.File.Exists(path)) return null;
             var asset = new TextAsset { name = Path.GetFileNameWithoutExtension(path), data = System.IO.File.ReadAllBytes(path) };
-            return new AssetBundle { name = asset.name, mainAsset = asset };
+            var bundle = new AssetBundle { name = asset.name, mainAsset = asset };
+            var lines = asset.text.Split('\n');
+            if (lines[0].TrimEnd('\r') == "UnityFS")
+                foreach (var line in lines.Skip(1).Select(l => l.TrimEnd('\r').Split('\t', 2)).Where(l => l.Length == 2))
+                    bundle.assets[line[0]] = new TextAsset { name = Path.GetFileName(line[0]), data = Encoding.UTF8.GetBytes(line[1]) };
+            loaded.Add(bundle);
+            return bundle;
         }
 
-        public void Unload(bool unloadAllLoadedObjects) { }
+        internal static TextAsset Find(string path)
+        {
+            foreach (var bundle in loaded)
+                if (bundle.assets.TryGetValue(path, out var asset)) return asset;
+            return null;
+        }
+
+        /// <summary>A fresh start of the game (Engine.Reset) has no bundle loaded.</summary>
+        internal static void UnloadAll() { loaded.Clear(); }
+
+        public void Unload(bool unloadAllLoadedObjects) { loaded.Remove(this); }
     }
 
     public static class SystemInfo

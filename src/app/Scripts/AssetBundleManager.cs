@@ -161,7 +161,8 @@ public static class AssetBundleManager
     }
 
     /// <summary>
-    /// 曲目的谱面包与音频（以及有场景资源名时的场景包）都已下载并校验
+    /// 曲目的谱面包与音频（以及有场景资源名时的场景包）都已下载并校验。
+    /// 此时保持谱面包加载：各演奏场景先以 Resources.Load 读谱面、后才加载谱面包，谱面须在已加载的包中找到
     /// </summary>
     public static bool HasWholeSongAssetBundle(string bmsCoreName, string sceneAssetName)
     {
@@ -173,6 +174,10 @@ public static class AssetBundleManager
         foreach (var path in paths)
         {
             if (!Files.ContainsKey(path) || !File.Exists(FullPath(path))) return false;
+        }
+        if (!assetBundleMap.ContainsKey(paths[0]))
+        {
+            GetAssetBundleAtPath(paths[0]);
         }
         return true;
     }
