@@ -14,7 +14,7 @@ namespace Musync.Player
             {
                 Engine.Start(args.Length > 0 ? args[0] : null);
                 string line;
-                while ((line = Console.ReadLine()) != null) Commands.Run(line);
+                while (!Engine.HasQuit && (line = Console.ReadLine()) != null) Commands.Run(line);
                 Engine.Quit();
                 return 0;
             }

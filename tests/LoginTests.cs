@@ -107,5 +107,16 @@ namespace Musync.Tests
             Assert.Equal("OK", check.texts[1].text);
             Assert.Equal(2, PlayerPrefs.GetInt("ShowAnnouncement"));
         }
+
+        // The exit dialog's answer ends the game: OnApplicationQuit once, and no frame runs after it.
+        [Fact]
+        public void ExitGameAnswerQuits()
+        {
+            Start(null);
+            string log = Log(() => { Run("click MsdkObjectScript.DialogCallBack exitGame", "wait 1"); Engine.Quit(); });
+            Assert.Single(log.Split('\n'), l => l == "OnApplicationQuit");
+            Assert.Equal(0, Engine.FrameCount);
+            Assert.Equal(new[] { "LoginScene" }, Engine.LoadedScenes);
+        }
     }
 }

@@ -39,6 +39,8 @@ namespace UnityEngine
         internal static bool loading;
         static string pendingScene;
         internal static string activeScene = "";
+        /// <summary>The program has quit: OnApplicationQuit was sent and no frame runs any more.</summary>
+        public static bool HasQuit { get; private set; }
         public static int FrameCount { get; private set; }
 
         /// <summary>Registers the builder of a scene: what its scene file would hold (null: not built yet).
@@ -67,7 +69,7 @@ namespace UnityEngine
         {
             foreach (var go in objects.ToArray()) Kill(go, false);
             objects.Clear(); destroyQueue.Clear(); routines.Clear(); LoadedScenes.Clear();
-            pendingScene = null; activeScene = ""; FrameCount = 0;
+            pendingScene = null; activeScene = ""; FrameCount = 0; HasQuit = false;
             Time.Reset(); Input.Clear(); AssetBundle.UnloadAll();
         }
 
@@ -79,7 +81,13 @@ namespace UnityEngine
             Broadcast("OnApplicationFocus", true);
         }
 
-        public static void Quit() { Broadcast("OnApplicationQuit"); }
+        /// <summary>Ends the program, once: OnApplicationQuit, then the frame loop stops.</summary>
+        public static void Quit()
+        {
+            if (HasQuit) return;
+            HasQuit = true;
+            Broadcast("OnApplicationQuit");
+        }
 
         internal static void RequestLoad(string scene)
         {
@@ -115,6 +123,7 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, Update, coroutines, end of frame, Destroy, scene load.</summary>
         public static void Frame()
         {
+            if (HasQuit) return;
             FrameCount++;
             Time.Advance();
             foreach (var mb in Behaviours().ToArray())

@@ -117,7 +117,7 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) { Debug.Log("[Application] OpenURL " + url); }
-        public static void Quit() { Debug.Log("[Application] Quit"); }
+        public static void Quit() { Debug.Log("[Application] Quit"); Engine.Quit(); }
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
     }
 
