@@ -810,7 +810,7 @@ public class UIC_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 	public long GetBeatTimeL(long insertTime)
 	{
 		long beatTimeL = BeatTimeL;
-		for (int i = 0; i < bpmChangerList.Count && insertTime <= bpmChangerList[i].InsertTime; i++)
+		for (int i = 0; i < bpmChangerList.Count && insertTime >= bpmChangerList[i].InsertTime; i++)
 		{
 			beatTimeL = (long)(TimeSpan.TicksPerMinute / bpmChangerList[i].Bpm);
 		}
