@@ -2,6 +2,7 @@ using BMSLib;
 using System.Collections.Generic;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -354,7 +355,7 @@ public class ALVOVIO_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.IT
             string cmd = args[0];
             if (cmd.Equals("BPM"))
             {
-                BPM = float.Parse(args[1]);
+                BPM = float.Parse(args[1], CultureInfo.InvariantCulture);
                 BeatTime = 60f / BPM; BeatTimeL = (long)(BeatTime * 10000000f);
                 UnityEngine.Debug.Log("BeatTime = " + BeatTime);
             }
@@ -398,14 +399,14 @@ public class ALVOVIO_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.IT
             else if (cmd.Equals("SpeedChange"))
             {
                 long insertTime = long.Parse(args[1]) + DisplayAdjustment;
-                float changeTo = float.Parse(args[2]);
+                float changeTo = float.Parse(args[2], CultureInfo.InvariantCulture);
                 speedChangerList.Add(new SpeedChanger(insertTime, changeTo));
             }
             // 改变BPM
             else if (cmd.Equals("BPMChanger"))
             {
                 long insertTime = long.Parse(args[1]) + DisplayAdjustment;
-                float bpm = float.Parse(args[2]);
+                float bpm = float.Parse(args[2], CultureInfo.InvariantCulture);
                 bpmChangerList.Add(new BPMChanger(insertTime, bpm));
             }
             // 背景音乐事件（已过时）
@@ -835,7 +836,7 @@ public class ALVOVIO_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.IT
     {
         long beatTimeL = BeatTimeL;
         int i = 0;
-        while (i < bpmChangerList.Count && insertTime <= bpmChangerList[i].InsertTime)
+        while (i < bpmChangerList.Count && bpmChangerList[i].InsertTime <= insertTime)
         {
             beatTimeL = (long)(600000000f / bpmChangerList[i].Bpm);
             i++;
