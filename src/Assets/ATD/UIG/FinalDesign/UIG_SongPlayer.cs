@@ -948,7 +948,7 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
     {
         long beatTimeL = BeatTimeL;
         int tempBpmChangerIndex = 0;
-        while (tempBpmChangerIndex < bpmChangerList.Count && insertTime <= bpmChangerList[tempBpmChangerIndex].InsertTime)
+        while (tempBpmChangerIndex < bpmChangerList.Count && bpmChangerList[tempBpmChangerIndex].InsertTime <= insertTime)
         {
             beatTimeL = (long) (6e8f / bpmChangerList[tempBpmChangerIndex].Bpm);
             ++tempBpmChangerIndex;
