@@ -59,11 +59,12 @@ public class UIH_MovieController : MonoBehaviour
 					string obbDirectory = System.IO.Path.GetDirectoryName (System.IO.Path.GetDirectoryName (System.IO.Path.GetDirectoryName(Application.persistentDataPath)));
 					obbDirectory = System.IO.Path.Combine (obbDirectory, "data/com.welnovo.musync.googleplay/files/UIH_movie");
 					var searchFiles = System.IO.Directory.GetFiles(obbDirectory, "*.usm");
-					if(searchFiles.Length > 0)
+					var obbfilepath = Application.persistentDataPath + "/" + filepath;
+					if(searchFiles.Length == 0 || !System.IO.File.Exists(obbfilepath))
 					{
-						var obbfilepath = Application.persistentDataPath + "/" + filepath;
-						moviePlayer.player.SetFile(null, obbfilepath);
+						AssetBundleManager.CopyForObb (Application.streamingAssetsPath+"/" + filepath, obbfilepath);
 					}
+					moviePlayer.player.SetFile(null, obbfilepath);
 				}catch{
 					var obbfilepath = Application.persistentDataPath + "/" + filepath;
 					AssetBundleManager.CopyForObb (Application.streamingAssetsPath+"/" + filepath, obbfilepath);
