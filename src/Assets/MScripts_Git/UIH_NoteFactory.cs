@@ -245,7 +245,9 @@ public class UIH_NoteFactory : MonoBehaviour
 	{
 		BMSLib.LongNote longNote = longNoteScript.longNote;
 		Transform endTrans = longNoteScript.endAnimator.transform;
-		longNoteScript.maskCamera = maskCameras [maskCameraIndex];
+		int cameraIndex = maskCameraIndex;
+		maskCameraIndex = (maskCameraIndex + 1) % maskCameras.Length;
+		longNoteScript.maskCamera = maskCameras [cameraIndex];
 
 		float accumulateHeight = 0;
 		float accumulateOffsetX = 0;
@@ -267,7 +269,7 @@ public class UIH_NoteFactory : MonoBehaviour
 			longNoteSubScript.isLast = subIndex == longNote.SubCount - 1;
 			longNoteSubScript.longNoteSub = longNote.SubList[subIndex];
 			longNoteSubScript.longNoteDisappearTime = longNoteScript.waitToDisappearTime;
-			longNoteSubScript.maskLayer = maskCameraIndex + 10;
+			longNoteSubScript.maskLayer = cameraIndex + 10;
 			longNoteSubScript.Reset ();
 			longNoteSubScript.gameObject.SetActive (true);
 
@@ -309,8 +311,6 @@ public class UIH_NoteFactory : MonoBehaviour
 		}
 		endTrans.gameObject.SetActive (true);
 		endTrans.localPosition = new Vector3 (accumulateOffsetX, accumulateHeight, 0);
-
-		maskCameraIndex = (maskCameraIndex + 1) % maskCameras.Length;
 	}
 	void Cd(float height, out float hasHeight, out int longCount, out int shortCount)
 	{
