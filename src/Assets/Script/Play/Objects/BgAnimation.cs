@@ -46,7 +46,7 @@ namespace Musync.Scripts.Weather
             else
             {
                 changeShift2 += deltaTime;
-                Bg.color = new Color(1, 1, 1, changeShift / changeTime);
+                Bg.color = new Color(1, 1, 1, changeShift2 / changeTime);
                 if (changeShift2 > changeTime)
                 {
                     changeShift2 = 0;
