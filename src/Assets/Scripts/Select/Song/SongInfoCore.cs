@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using BMSLib;
 using UnityEngine;
 
@@ -102,7 +103,11 @@ public class SongInfoCore
         string[] speeds = lines[6].Split(',');
         for (int i = 0; i < 3 && i < speeds.Length; i++)
         {
-            float.TryParse(speeds[i], out core.speedStallLimit[i]);
+            float speed;
+            if (float.TryParse(speeds[i], NumberStyles.Float, CultureInfo.InvariantCulture, out speed))
+            {
+                core.speedStallLimit[i] = speed;
+            }
         }
         core.sceneAssetName = lines[7];
         core.bgAssetPath = lines[8];
