@@ -338,7 +338,7 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
             string leader = tabline[0];
             if (leader.Equals("BPM"))
             {
-                BPM = float.Parse(tabline[1]);
+                BPM = float.Parse(tabline[1], System.Globalization.CultureInfo.InvariantCulture);
                 BeatTime = 60f / BPM;
                 BeatTimeL = (long)(BeatTime * 10000000L);
                 UnityEngine.Debug.Log("BeatTime = " + BeatTime);
@@ -794,7 +794,7 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
         long l = BeatTimeL;
         for (int i = 0; i < bpmChangerList.Count; i++)
         {
-            if (insertTime <= bpmChangerList[i].InsertTime)
+            if (bpmChangerList[i].InsertTime <= insertTime)
             {
                 l = (long)(600000000f / bpmChangerList[i].Bpm);
             }
