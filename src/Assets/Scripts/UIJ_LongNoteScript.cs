@@ -93,6 +93,7 @@ public class UIJ_LongNoteScript : MonoBehaviour, INoteEntityScript
         knocking = false;
         miss = false;
         endKnock = false;
+        subCheck = false;
 
         longNoteEffectScript.SetLongNote(longNote);
 
