@@ -17,6 +17,7 @@ public class UIJ_judgeLine : MonoBehaviour
         time += Time.deltaTime;
         if (time >= 2f)
         {
+            time = 0f;
             ++num;
             if (num >= judgeLineY_Sprites.Length)
             {
