@@ -126,9 +126,12 @@ public class UIA_TunnelController : MonoBehaviour
             {
                 if (parityDifferent)
                 {
-                    changeY *= (i + parityOffset) % 2 == 0 ? 1 : -1;
+                    tunnelList[i].RotateByY((i + parityOffset) % 2 == 0 ? changeY : -changeY);
                 }
-                tunnelList[i].RotateByY(changeY);
+                else
+                {
+                    tunnelList[i].RotateByY(changeY);
+                }
             }
         }
 
