@@ -197,7 +197,7 @@ public class UIB_CloudController : MonoBehaviour {
 
                 cloudUIB.Recycle();
 
-                if (cloudTemp == null)
+                if (cloudTemp == null && cloudPrefabs.Length > 1)
                 {
                     for (int i = 0; i < 10; i++)
                     {
