@@ -124,6 +124,7 @@ public class UIH_LongNoteScript : MonoBehaviour, INoteEntityScript
         knocking = false;
         miss = false;
         endKnock = false;
+        subCheck = false;
         longNoteEffectScript.SetLongNote(longNote);
         checkEndTime = longNote.EndTime - (long)(songPlayer.BeatTime * 10000000 / 16f);
         comboStartTime = longNote.InsertTime + 900000;
