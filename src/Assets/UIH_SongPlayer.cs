@@ -891,7 +891,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
     public long GetBeatTimeL(long insertTime)
     {
         long beatTimeL = BeatTimeL;
-        for (int i = 0; i < bpmChangerList.Count && insertTime <= bpmChangerList[i].InsertTime; i++)
+        for (int i = 0; i < bpmChangerList.Count && bpmChangerList[i].InsertTime <= insertTime; i++)
         {
             beatTimeL = (long)((60 * 10000000f) / bpmChangerList[i].Bpm);
         }
