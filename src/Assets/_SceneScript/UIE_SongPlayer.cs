@@ -880,7 +880,7 @@ public class UIE_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 	{
 		long beatTimeL = BeatTimeL;
 		int i = 0;
-		while (i < bpmChangerList.Count && insertTime <= bpmChangerList[i].InsertTime)
+		while (i < bpmChangerList.Count && bpmChangerList[i].InsertTime <= insertTime)
 		{
 			beatTimeL = (long)(6e8f / bpmChangerList[i].Bpm);
 			i++;
