@@ -74,7 +74,7 @@ public class UID_MountainController : MonoBehaviour
 		int lower = lastMountId > 0 ? UnityEngine.Random.Range (0, lastMountId) : -1;
 		int upper = lastMountId < mountainPrefabs.Length - 1 ? UnityEngine.Random.Range (lastMountId, mountainPrefabs.Length) : -1;
 		if (lower == -1) {
-			lastMountId = upper;
+			lastMountId = upper == -1 ? lastMountId : upper;
 		} else if (upper == -1) {
 			lastMountId = lower;
 		} else {
