@@ -106,6 +106,7 @@ public class ALVOVIO_LongNoteScript : MonoBehaviour, INoteEntityScript {
         comboStartTime = longNote.InsertTime + 900000;
         fingers = null;
         subCheckI = 0;
+        subCheck = false;
         waitToDisappearTime = (long)(300 / songPlayer.GetSpeedL(longNote.EndTime));
         longNoteSubSheaths = new LongNoteSubSheath[longNote.SubCount];
         for (int i = 0; i < longNote.SubCount; i++) {
