@@ -794,7 +794,7 @@ public class UIJ_SongPlayer : MonoBehaviour,IBMSPlayer,TouchButtonClass.ITouchRe
     public long GetBeatTimeL(long insertTime) {
         long bt = BeatTimeL;
         int i = 0;
-        while (i < bpmChangerList.Count && insertTime <= bpmChangerList[i].InsertTime) {
+        while (i < bpmChangerList.Count && bpmChangerList[i].InsertTime <= insertTime) {
             bt = (long)(600000000f / bpmChangerList[i].Bpm);
             i++;
         }
