@@ -19,8 +19,8 @@ namespace Musync.Scripts.Weather
 
             Vector2Arr = vector2.Split(',');
 
-            Vector2x = float.Parse(Vector2Arr[0]);
-            Vector2y = float.Parse(Vector2Arr[1]);
+            Vector2x = float.Parse(Vector2Arr[0], System.Globalization.CultureInfo.InvariantCulture);
+            Vector2y = float.Parse(Vector2Arr[1], System.Globalization.CultureInfo.InvariantCulture);
 
             NeedRunning = true;
         }
