@@ -24,7 +24,7 @@ public class MyLogger : MonoSingleton<MyLogger>, ILogHandler
 
 	public void LogException(Exception exception, UnityEngine.Object context)
 	{
-		Log("Exception!!!:  " + exception.Message + " at " + context.name);
+		Log("Exception!!!:  " + exception.Message + " at " + (context != null ? context.name : string.Empty));
 		if (defaultLogHandler != null)
 			defaultLogHandler.LogException(exception, context);
 	}
