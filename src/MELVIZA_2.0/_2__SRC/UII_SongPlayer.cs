@@ -747,7 +747,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 		long beatTimeLTemp = BeatTimeL;
 		for (int i = 0; i < bpmChangerList.Count; i++)
 		{
-			if (insertTime > bpmChangerList[i].InsertTime)
+			if (insertTime < bpmChangerList[i].InsertTime)
 			{
 				break;
 			}
