@@ -38,12 +38,12 @@ public class MultilingualText
 
 		string textData = textAsset != null ? textAsset.text : null;
 
+		localString2String = new Dictionary<string, string>();
+
 		if(textData == null)
 		{			
 			return;
 		}
-
-		localString2String = new Dictionary<string, string>();
 
 		string[] textDataStrs = textData.Split(new string[]{"\n--++--\n"}, System.StringSplitOptions.None);
 
