@@ -46,7 +46,7 @@ namespace Musync.Scripts.Weather {
 			if (ChangeColorNum == 0)
 			{
 				changeShift -= deltaTime;
-				GlowEffect.glowTint = new Color(changeShift/changeTime*ChangeColorNum,0,0,0);
+				GlowEffect.glowTint = new Color(changeShift/changeTime,0,0,0);
 				if ((changeShift / changeTime) <= 0)
 				{
 				GlowEffect.glowTint = Color.clear;
@@ -73,7 +73,7 @@ namespace Musync.Scripts.Weather {
 			if (ChangeColorNum == 0)
 			{
 				changeShift -= deltaTime;
-				GlowEffect.glowTint = new Color(0,changeShift/changeTime*ChangeColorNum,0,0);
+				GlowEffect.glowTint = new Color(0,changeShift/changeTime,0,0);
 				if ((changeShift / changeTime) <= 0)
 				{
 					GlowEffect.glowTint = Color.clear;
@@ -99,7 +99,7 @@ namespace Musync.Scripts.Weather {
 			if (ChangeColorNum == 0)
 			{
 				changeShift -= deltaTime;
-				GlowEffect.glowTint = new Color(0,0,changeShift/changeTime*ChangeColorNum,0);
+				GlowEffect.glowTint = new Color(0,0,changeShift/changeTime,0);
 				if ((changeShift / changeTime) <= 0)
 				{
 					GlowEffect.glowTint = Color.clear;
