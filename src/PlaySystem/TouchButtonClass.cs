@@ -82,7 +82,7 @@ public static class TouchButtonClass
         for (int track = 1; track < ButtonNamesByTrack.Length; track++)
         {
             bool down = Input.GetButtonDown(ButtonNamesByTrack[track]);
-            if (buttonTouchs[track] != null) buttonTouchs[track].onScreen = down;
+            if (buttonTouchs[track] != null) buttonTouchs[track].onScreen = Input.GetButton(ButtonNamesByTrack[track]);
             if (!down) continue;
             if (buttonTouchs[track] == null) buttonTouchs[track] = new FingerTouch { onScreen = true };
             var addButton = touchResponse == null ? null : touchResponse.GetType().GetMethod("AddButton");

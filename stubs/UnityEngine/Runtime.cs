@@ -50,6 +50,7 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
         public static bool GetButtonDown(string buttonName) { return buttons.Contains(buttonName); }
+        public static bool GetButton(string buttonName) { return buttons.Contains(buttonName); }
         public static int touchCount { get { return touchList.Count; } }
         public static Touch[] touches { get { return touchList.ToArray(); } }
         public static Touch GetTouch(int index) { return touchList[index]; }
