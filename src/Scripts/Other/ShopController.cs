@@ -345,8 +345,11 @@ public class ShopController : MonoBehaviour
                 }
                 productIds += shopProductGroups[i].productList[j].productId + "\t";
                 productList.Add(shopProductGroups[i].productList[j]);
-                productTitleText.text = productList[productIndex].productInfoTitle;
             }
+        }
+        if (productIndex >= 0)
+        {
+            productTitleText.text = this.productList[productIndex].productInfoTitle;
         }
 
         iapScript.SetGooglePlayProductList(productList);
