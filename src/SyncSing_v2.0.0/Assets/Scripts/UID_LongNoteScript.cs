@@ -155,7 +155,7 @@ public class UID_LongNoteScript : MonoBehaviour, INoteEntityScript {
         fingers = null;
 
         subCheckI = 0;
-        
+        subCheck = false;
 
         waitToDisappearTime = (long)(300 / songPlayer.GetSpeedL(longNote.EndTime));
 
