@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -309,7 +310,7 @@ public class UI0_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             string keyword = ss[0];
             if (keyword.Equals("BPM"))
             {
-                BPM = float.Parse(ss[1]);
+                BPM = float.Parse(ss[1], CultureInfo.InvariantCulture);
                 BeatTime = 60f / BPM;
                 BeatTimeL = (long)(BeatTime * 1e7f);
                 Debug.Log("BeatTime = " + BeatTime);
@@ -333,13 +334,13 @@ public class UI0_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             else if (keyword.Equals("SpeedChange"))
             {
                 long insertTime = long.Parse(ss[1]) + DisplayAdjustment;
-                float changer = float.Parse(ss[2]);
+                float changer = float.Parse(ss[2], CultureInfo.InvariantCulture);
                 speedChangerList.Add(new SpeedChanger(insertTime, changer));
             }
             else if (keyword.Equals("BPMChanger"))
             {
                 long insertTime = long.Parse(ss[1]) + DisplayAdjustment;
-                float changer = float.Parse(ss[2]);
+                float changer = float.Parse(ss[2], CultureInfo.InvariantCulture);
                 bpmChangerList.Add(new BPMChanger(insertTime, changer));
             }
             else if (keyword.Equals("MusicNote"))
@@ -735,7 +736,7 @@ public class UI0_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
     public long GetBeatTimeL(long insertTime)
     {
         long result = BeatTimeL;
-        for (int idx = 0; idx < bpmChangerList.Count && insertTime <= bpmChangerList[idx].InsertTime; idx++)
+        for (int idx = 0; idx < bpmChangerList.Count && bpmChangerList[idx].InsertTime <= insertTime; idx++)
         {
             result = (long)(6E8f / bpmChangerList[idx].Bpm);
         }
