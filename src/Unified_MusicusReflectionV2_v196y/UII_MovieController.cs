@@ -75,11 +75,12 @@ public class UII_MovieController : MonoBehaviour
                     {
                         string obbFilesPath = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(Application.persistentDataPath)));
                         obbFilesPath = Path.Combine(obbFilesPath, "data/com.welnovo.musync.googleplay/files/UII_movie");
-                        if (Directory.GetFiles(obbFilesPath, "UII_backgroundVideo0.usm").Length > 0)
+                        string obbPath = Application.persistentDataPath + "/" + usmPath;
+                        if (Directory.GetFiles(obbFilesPath, "UII_backgroundVideo0.usm").Length == 0)
                         {
-                            string obbPath = Application.persistentDataPath + "/" + usmPath;
-                            moviePlayer.player.SetFile(null, obbPath);
+                            AssetBundleManager.CopyForObb(Application.streamingAssetsPath + "/" + usmPath, obbPath);
                         }
+                        moviePlayer.player.SetFile(null, obbPath);
                     }
                     catch
                     {
