@@ -112,6 +112,7 @@ public class UII_LongNoteScript : MonoBehaviour, INoteEntityScript
         knocking = false;
         miss = false;
         endKnock = false;
+        subCheck = false;
 
         // 初始化特效
         longNoteEffectScript.SetLongNote(longNote);
