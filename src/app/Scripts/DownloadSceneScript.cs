@@ -393,7 +393,7 @@ public class DownloadSceneScript : MonoBehaviour {
 				songList.Add(matchBmsBasePath);
 				liZhiSongIndex++;
 
-				if(willDownloadBmsCores[0] == matchBmsBasePath)
+				if(willDownloadBmsCores.Count > 0 && willDownloadBmsCores[0] == matchBmsBasePath)
 				{
 					songList.Clear();
 					break;
