@@ -131,6 +131,7 @@ public class UIA_LongNoteScript : MonoBehaviour, INoteEntityScript {
         comboStartTime = longNote.InsertTime + 900000;
         lastPosition = new Vector2(-1, -1);
         subCheckI = 0;
+        subCheck = false;
 
         waitToDisappearTime = (long)(300 / songPlayer.GetSpeedL(longNote.EndTime));
         longNoteSubSheaths = new LongNoteSubSheath[longNote.SubCount];

@@ -111,6 +111,7 @@ public class UIC_LongNoteScript : MonoBehaviour, INoteEntityScript
         endKnock = false;
         fingers = null;
         subCheckI = 0;
+        subCheck = false;
         longNoteEffectScript.SetLongNote(longNote);
         checkEndTime = longNote.EndTime - (long)(songPlayer.BeatTime * 10000000 / 16);
         comboStartTime = longNote.InsertTime + 900000;

@@ -137,6 +137,7 @@ public class UIG_LongNoteScript : MonoBehaviour, INoteEntityScript
         comboStartTime = longNote.InsertTime + 300 * 3000L;
         fingers = null;
         subCheckI = 0;
+        subCheck = false;
 
         waitToDisappearTime = (long)(300f / songPlayer.GetSpeedL(longNote.EndTime));
 

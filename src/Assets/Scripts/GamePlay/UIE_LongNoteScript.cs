@@ -123,6 +123,7 @@ public class UIE_LongNoteScript : MonoBehaviour, INoteEntityScript
 
         fingers = null;
         subCheckI = 0;
+        subCheck = false;
 
         waitToDisappearTime = (long)(300f / songPlayer.GetSpeedL(longNote.EndTime));
 

@@ -160,6 +160,7 @@ public class UIB_LongNoteScript : MonoBehaviour, INoteEntityScript
 
         fingers = null;
         subCheckI = 0;
+        subCheck = false;
 
         waitToDisappearTime = (long)(300 / songPlayer.GetSpeedL(longNote.EndTime));
 
