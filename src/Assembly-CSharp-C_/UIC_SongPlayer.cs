@@ -325,7 +325,7 @@ public class UIC_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			string action = bmsAction[0];
 			if (action.Equals("BPM"))
 			{
-				BPM = float.Parse(bmsAction[1]);
+				BPM = float.Parse(bmsAction[1], System.Globalization.CultureInfo.InvariantCulture);
 				BeatTime = 60.0f / BPM;
 				BeatTimeL = (long)(BeatTime * TimeSpan.TicksPerSecond);
 				Debug.Log("BeatTime = " + BeatTime);
@@ -364,13 +364,13 @@ public class UIC_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			else if (action.Equals("SpeedChange"))
 			{
 				long insertTime = long.Parse(bmsAction[1]) + DisplayAdjustment;
-				float speedChanger = float.Parse(bmsAction[2]);
+				float speedChanger = float.Parse(bmsAction[2], System.Globalization.CultureInfo.InvariantCulture);
 				speedChangerList.Add(new SpeedChanger(insertTime, speedChanger));
 			}
 			else if (action.Equals("BPMChanger"))
 			{
 				long insertTime = long.Parse(bmsAction[1]) + DisplayAdjustment;
-				float bpm = float.Parse(bmsAction[2]);
+				float bpm = float.Parse(bmsAction[2], System.Globalization.CultureInfo.InvariantCulture);
 				bpmChangerList.Add(new BPMChanger(insertTime, bpm));
 			}
 			else if (action.Equals("MusicNote"))
@@ -439,7 +439,7 @@ public class UIC_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				if (action.Equals("ReverseColor"))
 				{
 					long insertTime = long.Parse(bmsAction[1]);
-					float Value = float.Parse(bmsAction[2]);
+					float Value = float.Parse(bmsAction[2], System.Globalization.CultureInfo.InvariantCulture);
 					long alltime = long.Parse(bmsAction[3]);
 					weatherController.AddReverseColor(insertTime, Value, alltime, ReverseMat);
 				}

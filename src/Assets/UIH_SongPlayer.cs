@@ -354,7 +354,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             CriAtomEx.CueInfo cueInfo = new CriAtomEx.CueInfo();
             if (com.Equals("BPM"))
             {
-                BPM = float.Parse(strs[1]);
+                BPM = float.Parse(strs[1], System.Globalization.CultureInfo.InvariantCulture);
                 BeatTime = 60f / BPM;
                 BeatTimeL = (long)(BeatTime * 10000000);
                 UnityEngine.Debug.Log("BeatTime = " + BeatTime);
@@ -413,13 +413,13 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             else if (com.Equals("SpeedChange"))
             {
                 long insertTime = long.Parse(strs[1]) + DisplayAdjustment;
-                float spc = float.Parse(strs[2]);
+                float spc = float.Parse(strs[2], System.Globalization.CultureInfo.InvariantCulture);
                 speedChangerList.Add(new SpeedChanger(insertTime, spc));
             }
             else if (com.Equals("BPMChanger"))
             {
                 long insertTime = long.Parse(strs[1]) + DisplayAdjustment;
-                float bpm = float.Parse(strs[2]);
+                float bpm = float.Parse(strs[2], System.Globalization.CultureInfo.InvariantCulture);
                 bpmChangerList.Add(new BPMChanger(insertTime, bpm));
             }
             else if (com.Equals("MusicNote"))
@@ -468,7 +468,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
                 if (com.Equals("ReverseColor"))
                 {
                     long insertTime = long.Parse(strs[1]);
-                    float alpha = float.Parse(strs[2]);
+                    float alpha = float.Parse(strs[2], System.Globalization.CultureInfo.InvariantCulture);
                     long leaveTime = long.Parse(strs[3]);
                     weatherController.AddReverseColor(insertTime, alpha, leaveTime, ReverseMat);
                 }

@@ -294,7 +294,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			}
 			string key = lines [0];
 			if (key.Equals ("BPM")) {
-				BPM = float.Parse (lines [1]);
+				BPM = float.Parse (lines [1], System.Globalization.CultureInfo.InvariantCulture);
 				BeatTime = 60f / BPM;
 				BeatTimeL = (long)(BeatTime * 1e7f);
 				Debug.Log ("BeatTime = " + BeatTime);
@@ -326,11 +326,11 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				noteByTrack [track].Add (new NoteEntitySheath (beatLine));
 			} else if (key.Equals ("SpeedChange")) {
 				long insertTime = long.Parse (lines [1]) + DisplayAdjustment;
-				float changer = float.Parse (lines [2]);
+				float changer = float.Parse (lines [2], System.Globalization.CultureInfo.InvariantCulture);
 				speedChangerList.Add (new SpeedChanger (insertTime, changer));
 			} else if (key.Equals ("BPMChanger")) {
 				long insertTime = long.Parse (lines [1]) + DisplayAdjustment;
-				float Bpm = float.Parse (lines [2]);
+				float Bpm = float.Parse (lines [2], System.Globalization.CultureInfo.InvariantCulture);
 				bpmChangerList.Add (new BPMChanger (insertTime, Bpm));
 			} else if (key.Equals ("MusicNote")) {
 				long insertTime = long.Parse (lines [1]);
@@ -412,7 +412,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             } else if (tunnelController != null && key.Equals("TunnelRotate")) {
                 long insertTime0 = long.Parse (lines [1]);
 				long duration = long.Parse (lines [2]);
-				float zAngle = float.Parse (lines [3]);
+				float zAngle = float.Parse (lines [3], System.Globalization.CultureInfo.InvariantCulture);
 				bool leftUpperOrRight = bool.Parse (lines [4]);
 				bool clockWise = bool.Parse (lines [5]);
 			    if (!AdvSettingScript.UseSceneSettingOnPlaying)
@@ -432,7 +432,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				float[] angleSet = new float[changeTimes];
 				for (int i = 0; i < changeTimes; i++) {
 					changeTimeSet [i] = long.Parse (lines [1 + i * 2]);
-					angleSet [i] = float.Parse (lines [2 + i * 2]);
+					angleSet [i] = float.Parse (lines [2 + i * 2], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				bool isAllDuration = bool.Parse (lines [lines.Length - 1]);
 			    if (!AdvSettingScript.UseSceneSettingOnPlaying)
@@ -446,7 +446,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
                 if (key.Equals("ReverseColor"))
                 {
                     var insertTime0 = long.Parse(lines[1]);
-                    var opacity = float.Parse(lines[2]);
+                    var opacity = float.Parse(lines[2], System.Globalization.CultureInfo.InvariantCulture);
                     var leftTime = long.Parse(lines[3]);
                     weatherController.AddReverseColor(insertTime0, opacity, leftTime, ReverseMat);
                 }

@@ -366,7 +366,7 @@ public class UIE_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 
 				if (type.Equals("BPM"))
 				{
-					BPM = float.Parse(line[1]);
+					BPM = float.Parse(line[1], System.Globalization.CultureInfo.InvariantCulture);
 					BeatTime = 60f / BPM;
 					BeatTimeL = (long)(BeatTime * 1e7f);
 					UnityEngine.Debug.Log("BeatTime = " + BeatTime);
@@ -398,13 +398,13 @@ public class UIE_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				else if (type.Equals("SpeedChange"))
 				{
 					var insertTime = long.Parse(line[1]) + DisplayAdjustment;
-					var changer = float.Parse(line[2]);
+					var changer = float.Parse(line[2], System.Globalization.CultureInfo.InvariantCulture);
 					speedChangerList.Add(new SpeedChanger(insertTime, changer));
 				}
 				else if (type.Equals("BPMChanger"))
 				{
 					var insertTime = long.Parse(line[1]) + DisplayAdjustment;
-					var bpm = float.Parse(line[2]);
+					var bpm = float.Parse(line[2], System.Globalization.CultureInfo.InvariantCulture);
 					bpmChangerList.Add(new BPMChanger(insertTime, bpm));
 				}
 				else if (type.Equals("MusicNote"))
@@ -476,7 +476,7 @@ public class UIE_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 					if (type.Equals("ReverseColor"))
 					{
 						var insertTime = long.Parse(line[1]);
-						var discoThreshold = float.Parse(line[2]);
+						var discoThreshold = float.Parse(line[2], System.Globalization.CultureInfo.InvariantCulture);
 						var time = long.Parse(line[3]);
 						weatherController.AddReverseColor(insertTime, discoThreshold, time, ReverseMat);
 					}

@@ -257,7 +257,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			string youWhat = data[0];
 			if (youWhat.Equals("BPM"))
 			{
-				BPM = float.Parse(data[1]);
+				BPM = float.Parse(data[1], System.Globalization.CultureInfo.InvariantCulture);
 				BeatTime = 60f / BPM;
 				BeatTimeL = (long)(BeatTime * 1e7f);
 				Debug.Log("BPM = " + BPM + "\t\tBeatTime = " + BeatTime);
@@ -297,13 +297,13 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			else if (youWhat.Equals("SpeedChange"))
 			{
 				long insertTime = long.Parse(data[1]) + DisplayAdjustment;
-				float speedTemp = float.Parse(data[2]);
+				float speedTemp = float.Parse(data[2], System.Globalization.CultureInfo.InvariantCulture);
 				speedChangerList.Add(new SpeedChanger(insertTime, speedTemp));
 			}
 			else if (youWhat.Equals("BPMChanger"))
 			{
 				long startTime = long.Parse(data[1]) + DisplayAdjustment;
-				float toBpm = float.Parse(data[2]);
+				float toBpm = float.Parse(data[2], System.Globalization.CultureInfo.InvariantCulture);
 				bpmChangerList.Add(new BPMChanger(startTime, toBpm));
 			}
 			else if (youWhat.Equals("MusicNote"))
@@ -364,7 +364,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				if (youWhat.Equals("ReverseColor"))
 				{
 					long insertTime = long.Parse(data[1]);
-					float reverseValue = float.Parse(data[2]);
+					float reverseValue = float.Parse(data[2], System.Globalization.CultureInfo.InvariantCulture);
 					long changeTime = long.Parse(data[3]);
 					weatherController.AddReverseColor(insertTime, reverseValue, changeTime, ReverseMat);
 				}

@@ -475,7 +475,7 @@ public class ALVOVIO_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.IT
                 if (cmd.Equals("ReverseColor"))
                 {
                     long start = long.Parse(args[1]);
-                    float maxReverseValue = float.Parse(args[2]);
+                    float maxReverseValue = float.Parse(args[2], CultureInfo.InvariantCulture);
                     long duration = long.Parse(args[3]);
                     weatherController.AddReverseColor(start, maxReverseValue, duration, ReverseMat);
                 }

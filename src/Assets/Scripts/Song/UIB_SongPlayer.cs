@@ -388,13 +388,13 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
             else if (leader.Equals("SpeedChange"))
             {
                 long dt = long.Parse(tabline[1]) + DisplayAdjustment;
-                float speedChange = float.Parse(tabline[2]);
+                float speedChange = float.Parse(tabline[2], System.Globalization.CultureInfo.InvariantCulture);
                 speedChangerList.Add(new SpeedChanger(dt, speedChange));
             }
             else if (leader.Equals("BPMChanger"))
             {
                 long dt = long.Parse(tabline[1]) + DisplayAdjustment;
-                float bpm = float.Parse(tabline[2]);
+                float bpm = float.Parse(tabline[2], System.Globalization.CultureInfo.InvariantCulture);
                 bpmChangerList.Add(new BPMChanger(dt, bpm));
             }
             else if (leader.Equals("MusicNote"))
@@ -479,7 +479,7 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
                 if (leader.Equals("ReverseColor"))
                 {
                     long dt = long.Parse(tabline[1]);
-                    float fadeInTime = float.Parse(tabline[2]);
+                    float fadeInTime = float.Parse(tabline[2], System.Globalization.CultureInfo.InvariantCulture);
                     long Length = long.Parse(tabline[3]);
                     weatherController.AddReverseColor(dt, fadeInTime, Length, ReverseMat);
                 }

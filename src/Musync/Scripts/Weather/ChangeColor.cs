@@ -16,7 +16,7 @@ namespace Musync.Scripts.Weather {
 			InsertTime = insertTime;
 			ColorArr = changecolor.Split(' ');
 			Changecolor = ColorArr[0];
-			ChangeColorNum = float.Parse(ColorArr[1]);
+			ChangeColorNum = float.Parse(ColorArr[1], System.Globalization.CultureInfo.InvariantCulture);
 			GlowEffect = glowEffect;
 			NeedRunning = true;
 			changeTime = (endTime - insertTime) / 10000000f;

@@ -17,7 +17,7 @@ namespace Musync.Scripts.Weather {
 		public ChangeColorG(long insertTime, string changecolor, long endTime,[NotNull] GlowEffect glowEffect)
 		{
 			InsertTime = insertTime;
-			ChangeColorNum = float.Parse(changecolor);
+			ChangeColorNum = float.Parse(changecolor, System.Globalization.CultureInfo.InvariantCulture);
 			GlowEffect = glowEffect;
 			NeedRunning = true;
 			changeTime = (endTime - insertTime) / 10000000f;

@@ -342,7 +342,7 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 			key = oneLine [0];
 
 			if (key.Equals ("BPM")) {
-				BPM = float.Parse (oneLine [1]);
+				BPM = float.Parse (oneLine [1], System.Globalization.CultureInfo.InvariantCulture);
 				BeatTime = 60f / BPM;
 				BeatTimeL = (long)(BeatTime * 1e7f);
 				Debug.Log ("BeatTime = " + BeatTime);
@@ -368,11 +368,11 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 				noteFactory.NoteFactoryPrepare (normalSpeed, missNoteNumber, longNoteHolderNumber, longNoteRingNumber);
 			} else if (key.Equals ("SpeedChange")) {
 				long insertTime = long.Parse (oneLine [1]) + DisplayAdjustment;
-				float speedChanger = float.Parse (oneLine [2]);
+				float speedChanger = float.Parse (oneLine [2], System.Globalization.CultureInfo.InvariantCulture);
 				speedChangerList.Add (new BMSLib.SpeedChanger (insertTime, speedChanger));
 			} else if (key.Equals ("BPMChanger")) {
 				long insertTime = long.Parse (oneLine [1]) + DisplayAdjustment;
-				float bpm = float.Parse (oneLine [2]);
+				float bpm = float.Parse (oneLine [2], System.Globalization.CultureInfo.InvariantCulture);
 				bpmChangerList.Add (new BMSLib.BPMChanger (insertTime, bpm));
 			} else if (key.Equals ("MusicNote")) {
 				long insertTime = long.Parse (oneLine [1]);
@@ -416,7 +416,7 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 
 			if (key.Equals ("ReverseColor")) {
 				long startTime = long.Parse (oneLine [1]);
-				float offsetX = float.Parse (oneLine [2]);
+				float offsetX = float.Parse (oneLine [2], System.Globalization.CultureInfo.InvariantCulture);
 				long endTime = long.Parse (oneLine [3]);
 				weatherController.AddReverseColor (startTime, offsetX, endTime, ReverseMat);
 			} else if (key.Equals ("MoveCamera")) {

@@ -441,7 +441,7 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             var mode = param[0];
             if (mode.Equals("BPM"))
             {
-                BPM = float.Parse(param[1]);
+                BPM = float.Parse(param[1], System.Globalization.CultureInfo.InvariantCulture);
                 BeatTime = 60f / BPM;
                 BeatTimeL = (long) (BeatTime * 10000000f);
                 Debug.Log("BPM = " + BPM + "\t\tBeatTime = " + BeatTime);
@@ -489,13 +489,13 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             else if (mode.Equals("SpeedChange"))
             {
                 long insertTime = long.Parse(param[1]) + DisplayAdjustment;
-                float speedChanger = float.Parse(param[2]);
+                float speedChanger = float.Parse(param[2], System.Globalization.CultureInfo.InvariantCulture);
                 speedChangerList.Add(new SpeedChanger(insertTime, speedChanger));
             }
             else if (mode.Equals("BPMChanger"))
             {
                 long insertTime = long.Parse(param[1]) + DisplayAdjustment;
-                float bpm = float.Parse(param[2]);
+                float bpm = float.Parse(param[2], System.Globalization.CultureInfo.InvariantCulture);
                 bpmChangerList.Add(new BPMChanger(insertTime, bpm));
             }
             else if (mode.Equals("MusicNote"))
@@ -562,7 +562,7 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
                 if (mode.Equals("ReverseColor"))
                 {
                     long insertTime = long.Parse(param[1]);
-                    float maxOffset = float.Parse(param[2]);
+                    float maxOffset = float.Parse(param[2], System.Globalization.CultureInfo.InvariantCulture);
                     long reverseTime = long.Parse(param[3]);
                     weatherController.AddReverseColor(insertTime, maxOffset, reverseTime, ReverseMat);
                 }

@@ -23,7 +23,7 @@ namespace Musync.Scripts.Weather
             Bg = bg;
            
             Bg.sprite = Resources.Load<Sprite>("ShowBg/" + BgName);
-            alpha = float.Parse(Vector2Arr[1]);
+            alpha = float.Parse(Vector2Arr[1], System.Globalization.CultureInfo.InvariantCulture);
             
             NeedRunning = true;
             changeTime = (endTime-insertTime)/10000000f;

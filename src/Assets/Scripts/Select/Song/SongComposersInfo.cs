@@ -46,7 +46,7 @@ public class SongComposersInfo
             info.infoAssetPath = infoAssetPath;
             info.fontName = header[0];
             int.TryParse(header.Length > 1 ? header[1] : string.Empty, out info.fontSize);
-            float.TryParse(header.Length > 2 ? header[2] : string.Empty, out info.lineSpacing);
+            float.TryParse(header.Length > 2 ? header[2] : string.Empty, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out info.lineSpacing);
             info.newsAddressPath = header.Length > 3 && header[3] != string.Empty ? header[3] : null;
             info.songNameInfo = lines[1].Replace("\\n", "\n");
             info.composersInfo = lines[2].Replace("\\n", "\n");

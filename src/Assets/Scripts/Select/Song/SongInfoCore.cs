@@ -94,7 +94,7 @@ public class SongInfoCore
         core.InMode = mode.Contains("IN");
         core.hardMode = mode.Replace("IN", string.Empty);
         float length;
-        float.TryParse(lines[4], out length);
+        float.TryParse(lines[4], NumberStyles.Float, CultureInfo.InvariantCulture, out length);
         core.songLength = length;
         int frame;
         int.TryParse(lines[5], out frame);

@@ -26,7 +26,7 @@ public class BPMChangeCommand : IBMSCommand
     {
         if (blocks[0].Equals("BPM"))
         {
-            var bpm = float.Parse(blocks[1]);
+            var bpm = float.Parse(blocks[1], System.Globalization.CultureInfo.InvariantCulture);
             command = new BPMChangeCommand
             {
                 BPM = bpm,
@@ -38,7 +38,7 @@ public class BPMChangeCommand : IBMSCommand
         }
         else if (blocks[0].Equals("BPMChanger"))
         {
-            var bpm = float.Parse(blocks[2]);
+            var bpm = float.Parse(blocks[2], System.Globalization.CultureInfo.InvariantCulture);
             command = new BPMChangeCommand
             {
                 Time = BMSCommandTools.LoneTimeStr2Float(blocks[1]),

@@ -330,7 +330,7 @@ public class UIJ_SongPlayer : MonoBehaviour,IBMSPlayer,TouchButtonClass.ITouchRe
             string cmdType = splitResult[0];
 
             if (cmdType.Equals("BPM", StringComparison.Ordinal)) {
-                BPM = float.Parse(splitResult[1]);
+                BPM = float.Parse(splitResult[1], System.Globalization.CultureInfo.InvariantCulture);
                 BeatTime = 60.0f / BPM;
                 BeatTimeL = (long)(BeatTime * 10000000);
                 Debug.Log("BPM = " + BPM + "\t\tBeatTime = " + BeatTime);
@@ -359,11 +359,11 @@ public class UIJ_SongPlayer : MonoBehaviour,IBMSPlayer,TouchButtonClass.ITouchRe
                 noteByTrack[track].Add(new NoteEntitySheath(note));
             } else if (cmdType.Equals("SpeedChange")) {
                 long insertTime = long.Parse(splitResult[1]) + DisplayAdjustment;
-                float speedChange = float.Parse(splitResult[2]);
+                float speedChange = float.Parse(splitResult[2], System.Globalization.CultureInfo.InvariantCulture);
                 speedChangerList.Add(new SpeedChanger(insertTime, speedChange));
             } else if (cmdType.Equals("BPMChanger")) {
                 long insertTime = long.Parse(splitResult[1]) + DisplayAdjustment;
-                float bpmTemp = float.Parse(splitResult[2]);
+                float bpmTemp = float.Parse(splitResult[2], System.Globalization.CultureInfo.InvariantCulture);
                 bpmChangerList.Add(new BPMChanger(insertTime, bpmTemp));
             } else if (cmdType.Equals("MusicNote")) {
                 long insertTime = long.Parse(splitResult[1]);
@@ -417,7 +417,7 @@ public class UIJ_SongPlayer : MonoBehaviour,IBMSPlayer,TouchButtonClass.ITouchRe
             if (advSetting[0].Split('\t')[1] == "0") {
                 if (cmdType.Equals("ReverseColor")) {
                     long insertTime = long.Parse(splitResult[1]);
-                    float end = float.Parse(splitResult[2]);
+                    float end = float.Parse(splitResult[2], System.Globalization.CultureInfo.InvariantCulture);
                     long keepSustained = long.Parse(splitResult[3]);
                     weatherController.AddReverseColor(insertTime, end, keepSustained, ReverseMat);
                 } else if (cmdType.Equals("MoveCamera")) {
