@@ -1,5 +1,4 @@
 using BMSLib;
-using BMSLib.Unity;
 using CriMana;
 using System;
 using System.Collections;

@@ -1,5 +1,4 @@
 using BMSLib;
-using BMSLib.SongPlayer;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using BMSLib;
 using CriMana;
-using Kampai.Util;
-using StaySteadyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
