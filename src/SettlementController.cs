@@ -444,7 +444,7 @@ public class SettlementController : MonoBehaviour {
 
 
 		//同步数及combo数值偏移
-		int comboInteger = (int)Mathf.Log10 ((int)(combo > 0 ? combo : 1));
+		int comboInteger = (int)Mathf.Log10 (combo > 0 ? combo : 1);
 		switch (comboInteger) {
 		case 4:
 			{

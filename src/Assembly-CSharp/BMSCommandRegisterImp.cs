@@ -24,7 +24,7 @@ public class BMSCommandRegisterImp : IBMSCommandRegister
     {
         CreateWatcherIfNotExist(cmd.GetType());
         IBMSCommondWatcher wc = _CmdType2Watcher[cmd.GetType()];
-        wc.AddCommand((IBMSCommand)cmd);
+        wc.AddCommand(cmd);
     }
 
     private void CreateWatcherIfNotExist(Type cmdType)

@@ -125,7 +125,7 @@ public class ALVOVIO_PencilScript : MonoBehaviour
 
             if (moveX != 0)
             {
-                localPosition.x = startX + ((songPlayer.PlayTicks - longNoteMoveInsertTime) / (float)longNoteMoveElapsedTime) * moveX;
+                localPosition.x = startX + ((songPlayer.PlayTicks - longNoteMoveInsertTime) / longNoteMoveElapsedTime) * moveX;
                 trans.localPosition = localPosition;
             }
 

@@ -271,8 +271,8 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
                 hardMode = songInfoCore.hardMode;
                 SpeedL = songInfoCore.SpeedStall / 20000f;
                 HitEffectSetting = (HitEffectMode)PlayerPrefs.GetInt("SoundHelper", 0);
-                DisplayAdjustment += ((int)PlayerPrefs.GetInt("DisplayAdjustment", 0)) * 1000;
-                JudgeCompensate += ((int)PlayerPrefs.GetInt("JudgeCompensate", 0)) * -10000;
+                DisplayAdjustment += PlayerPrefs.GetInt("DisplayAdjustment", 0) * 1000;
+                JudgeCompensate += PlayerPrefs.GetInt("JudgeCompensate", 0) * -10000;
                 if (!UserMemory.HasPurchaseId(songInfoCore.ProductId))
                 {
                     UnityEngine.Debug.LogWarning("存档中没有购买记录 " + songInfoCore.ProductId);
@@ -956,7 +956,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
     {
         if (songInfoCore != null)
         {
-            ((GameObject)songInfoCore.gameObject).name = "BackFromSettlement";
+            songInfoCore.gameObject.name = "BackFromSettlement";
         }
         StartCoroutine(WaitingToNextScene("SelectSongScene", false));
     }

@@ -586,7 +586,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			return;
 		}
 
-		PlayTicks += (long)(Time.deltaTime * (float)1e7f);
+		PlayTicks += (long)(Time.deltaTime * 1e7f);
 		if (songOverTime < PlayTicks && !songOver) {
 			StartCoroutine (WaitingToNextScene ("SettlementScene", true));
 		}

@@ -152,7 +152,7 @@ public class UIG_MovieController : MonoBehaviour
 			firstChangeColor++;
 		}
 
-		var currentBeat = changeMovieBeatCount + (long)((songPlayer.PlayTicks - changeMovieTime) / currentBeatTimeL);
+		var currentBeat = changeMovieBeatCount + (songPlayer.PlayTicks - changeMovieTime) / currentBeatTimeL;
 
 		if (currentBeat != beatCount) {
 			beatCount = currentBeat;

@@ -39,7 +39,7 @@ public class UIH_LongNoteEffectScript : MonoBehaviour
         }
         if (moveX != 0)
         {
-            float x = startX + (songPlayer.PlayTicks - insertTime) / (float)elapsedTime * moveX;
+            float x = startX + (songPlayer.PlayTicks - insertTime) / elapsedTime * moveX;
             transform.position = new Vector3(x, songPlayer.DeadLine, 0f);
         }
         if (checkPointShiftTime < checkPointTime)

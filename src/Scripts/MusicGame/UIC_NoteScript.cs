@@ -169,7 +169,7 @@ public class UIC_NoteScript : MonoBehaviour, INoteEntityScript
             return;
         }
 
-        playByMode((long)note.KnockTime, songPlayer.PlayTicks, note.InsertTime);
+        playByMode(note.KnockTime, songPlayer.PlayTicks, note.InsertTime);
 
         if (knock && !miss)
         {
@@ -246,7 +246,7 @@ public class UIC_NoteScript : MonoBehaviour, INoteEntityScript
 
         StartCoroutine(Recycle(delayTime));
 
-        playByMode((long)note.KnockTime, songPlayer.PlayTicks, note.InsertTime);
+        playByMode(note.KnockTime, songPlayer.PlayTicks, note.InsertTime);
 
         return note.Knocked;
     }

@@ -159,7 +159,7 @@ public class AdvSettingScript : MonoBehaviour
         float startY = advPanel.anchoredPosition.y;
         for (float timeShift = 0; timeShift < time; timeShift += Time.deltaTime)
         {
-            float progress = (float)(timeShift / time);
+            float progress = timeShift / time;
             advPanel.anchoredPosition = new Vector2(0, Mathf.Lerp(startY, targetY, SimpleTween.PowFastInSlowOut(3, progress)));
             yield return 0;
         }
@@ -354,7 +354,7 @@ public class AdvSettingScript : MonoBehaviour
         float time = 0.2f;
         for (float timeShift = 0; timeShift < time; timeShift += Time.deltaTime)
         {
-            float progress = (float)(timeShift / time);
+            float progress = timeShift / time;
             enterBlack.color = new Color(0, 0, 0, progress);
             yield return 0;
         }
@@ -370,7 +370,7 @@ public class AdvSettingScript : MonoBehaviour
         sceneSettingPanelBlack.color = Color.black;
         for (float timeShift = 0; timeShift < time; timeShift += Time.deltaTime)
         {
-            float progress = (float)(timeShift / time);
+            float progress = timeShift / time;
             sceneSettingPanelBlack.color = new Color(0, 0, 0, 1 - progress);
             yield return 0;
         }
@@ -386,7 +386,7 @@ public class AdvSettingScript : MonoBehaviour
         float positionY = sceneSettingPanel.anchoredPosition.y;
         for (float timeShift = 0; timeShift < time; timeShift += Time.deltaTime)
         {
-            float progress = (float)(timeShift / time);
+            float progress = timeShift / time;
             sceneSettingPanel.anchoredPosition = new Vector2(Mathf.Lerp(startX, targetX, progress), positionY);
             yield return 0;
         }
@@ -406,7 +406,7 @@ public class AdvSettingScript : MonoBehaviour
         float time = 0.2f;
         for (float timeShift = 0; timeShift < time; timeShift += Time.deltaTime)
         {
-            float progress = (float)(timeShift / time);
+            float progress = timeShift / time;
             enterBlack.color = new Color(0, 0, 0, progress);
             yield return 0;
         }

@@ -108,7 +108,7 @@ public class UIA_NoteFactory : MonoBehaviour
         }
         else
         {
-            beatLineScript = (Instantiate(beatLinePrefab) as GameObject).GetComponent<UIA_BeatLineScript>();
+            beatLineScript = Instantiate(beatLinePrefab).GetComponent<UIA_BeatLineScript>();
         }
         beatLineScript.beatLine = beatLine;
         beatLineScript.gameObject.SetActive(true);
@@ -130,7 +130,7 @@ public class UIA_NoteFactory : MonoBehaviour
         }
         else
         {
-            noteScript = (Instantiate(notePrefab) as GameObject).GetComponent<UIA_NoteScript>();
+            noteScript = Instantiate(notePrefab).GetComponent<UIA_NoteScript>();
         }
 
         noteScript.note = note;
@@ -155,7 +155,7 @@ public class UIA_NoteFactory : MonoBehaviour
         }
         else
         {
-            longNoteScript = (Instantiate(longNotePrefab) as GameObject).GetComponent<UIA_LongNoteScript>();
+            longNoteScript = Instantiate(longNotePrefab).GetComponent<UIA_LongNoteScript>();
         }
         longNoteScript.longNote = longNote;
         longNoteScript.gameObject.SetActive(true);
@@ -182,7 +182,7 @@ public class UIA_NoteFactory : MonoBehaviour
         }
         else
         {
-            longNoteSubScript = (Instantiate(longNoteSubPrefab) as GameObject).GetComponent<UIA_LongNoteSubScript>();
+            longNoteSubScript = Instantiate(longNoteSubPrefab).GetComponent<UIA_LongNoteSubScript>();
         }
         return longNoteSubScript;
     }

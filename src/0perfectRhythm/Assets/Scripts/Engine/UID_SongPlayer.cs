@@ -623,7 +623,7 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 
 	public void AddTouch (TouchButtonClass.FingerTouch fingerTouch) {
 		NoteEntitySheath noteEntity = null;
-		int track = (int)(fingerTouch.touch.position.x < Screen.currentResolution.width / 2 ? 1 : 5);
+		int track = fingerTouch.touch.position.x < Screen.currentResolution.width / 2 ? 1 : 5;
 		for (int i = track; i < track + 4; i++) {
 			while (knockIndex [i] < noteByTrack [i].Count && noteByTrack [i] [knockIndex [i]].Knocked) {
 				knockIndex [i]++;

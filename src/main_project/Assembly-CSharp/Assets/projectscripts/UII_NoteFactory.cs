@@ -206,7 +206,7 @@ public class UII_NoteFactory : MonoBehaviour {
 			detailWidth += (subHeight - totalDetails * detailWidth) / totalDetails;
 			int blockCount = 0;
 			for (int detailIndex = 0; detailIndex < totalDetails; detailIndex ++) {
-				if(blockCount ++ > (int)(4 / assemblerCount)){
+				if(blockCount ++ > 4 / assemblerCount){
 					blockCount = 0;
 					yield return 0;
 				}
