@@ -24,8 +24,7 @@ namespace Musync.Player
         /// <summary>A prefab: inactive in the scene, Instantiate gives active copies.</summary>
         public static T Prefab<T>(string name, params object[] lengths) where T : Component
         {
-            var c = Fill(Engine.MakePrefab(new GameObject(name)).AddComponent<T>(), lengths);
-            return c;
+            return Fill(Engine.MakePrefab(new GameObject(name)).AddComponent<T>(), lengths);
         }
 
         /// <summary>

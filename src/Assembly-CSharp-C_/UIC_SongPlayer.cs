@@ -332,8 +332,7 @@ public class UIC_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			}
 			else if (action.Equals("SubBeatNumber"))//假的节拍线
 			{
-				int iV = int.Parse(bmsAction[1]);
-				SubBeatNumber = iV;
+				SubBeatNumber = int.Parse(bmsAction[1]);
 			}
 			else if (curtainController != null && action.Equals("DefaultCurtainUIC"))
 			{

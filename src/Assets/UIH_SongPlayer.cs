@@ -360,8 +360,7 @@ public class UIH_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             }
             else if (com.Equals("SubBeatNumber"))
             {
-                int ssub = int.Parse(strs[1]);
-                SubBeatNumber = ssub;
+                SubBeatNumber = int.Parse(strs[1]);
             }
             else if (com.Equals("WAV"))
             {

@@ -60,8 +60,7 @@ public class UI0_LongNoteEffectScript : MonoBehaviour
         if (moveX != 0)
         {
             var shift = ((float)(songPlayer.PlayTicks - insertTime) / elapsedTime);
-            var vec3 = new Vector3(startX + (moveX * shift), songPlayer.DeadLine, 0);
-            transform.position = vec3;
+            transform.position = new Vector3(startX + (moveX * shift), songPlayer.DeadLine, 0);
         }
 
 		if (insertTime > 0)

@@ -299,8 +299,7 @@ public class UIA_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				BeatTimeL = (long)(BeatTime * 1e7f);
 				Debug.Log ("BeatTime = " + BeatTime);
 			} else if (key.Equals ("SubBeatNumber")) {
-				int subB = int.Parse (lines [1]);
-				SubBeatNumber = subB;
+				SubBeatNumber = int.Parse (lines [1]);
 			} else if (key.Equals ("WAV")) {
 				string fileName2 = lines [1];
 				string acbKey = lines [2];

@@ -108,8 +108,7 @@ public class UIG_MovieController : MonoBehaviour
 				index2++;
 			}
 
-			float distancePerTrack2 = noteCount;
-			list.Add (distancePerTrack2 == 0 ? -1f : distancePerTrack2);
+			list.Add (noteCount == 0 ? -1f : noteCount);
 			index4++;
 		}
 

@@ -468,8 +468,7 @@ public class UIE_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				}
 				else if (type.Equals("SubBeatNumber"))
 				{
-					var sbn = int.Parse(line[1]);
-					SubBeatNumber = sbn;
+					SubBeatNumber = int.Parse(line[1]);
 				}
 				if (parameters_beforeScene[0].Split('\t')[1] == "0")
 				{

@@ -356,8 +356,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			}
 			else if (youWhat.Equals("SubBeatNumber"))
 			{
-				int subBeatNum = int.Parse(data[1]);
-				SubBeatNumber = subBeatNum;
+				SubBeatNumber = int.Parse(data[1]);
 			}
 			if (AdvSettings[0].Split('\t')[1] == "0")
 			{

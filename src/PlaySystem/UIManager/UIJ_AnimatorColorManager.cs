@@ -105,8 +105,7 @@ public class UIJ_AnimatorColorManager : MonoBehaviour
         }
         else
         {
-            var value = 1f - Mathf.PingPong(2 * rat * _MinValue, _MinValue);
-            _Color[_ChangeIndex] = value;
+            _Color[_ChangeIndex] = 1f - Mathf.PingPong(2 * rat * _MinValue, _MinValue);
         }
     }
 

@@ -320,8 +320,7 @@ public class AdvSettingScript : MonoBehaviour
                 randomSetting.SettingIndex = 1;
             }
             ChooseSceneInt = sceneLittleSetting.SettingIndex;
-            string advSetting = advSettingNames[sceneLittleSetting.settingName][ChooseSceneInt];
-            sceneLittleSetting.texts[0].text = advSetting;
+            sceneLittleSetting.texts[0].text = advSettingNames[sceneLittleSetting.settingName][ChooseSceneInt];
             for (int i = 0; i < detailByScenePanels.Length; i++)
             {
                 detailByScenePanels[i].gameObject.SetActive(i == ChooseSceneInt);
@@ -341,8 +340,7 @@ public class AdvSettingScript : MonoBehaviour
                 sceneLittleSetting.images[1].color = new Color(1, 1, 1, 0.28f);
                 sceneLittleSetting.buttons[1].enabled = false;
             }
-            string advSetting = advSettingNames[sceneLittleSetting.settingName][sceneLittleSetting.SettingIndex];
-            sceneLittleSetting.texts[0].text = advSetting;
+            sceneLittleSetting.texts[0].text = advSettingNames[sceneLittleSetting.settingName][sceneLittleSetting.SettingIndex];
         }
     }
     IEnumerator ShowingSceneSetting()

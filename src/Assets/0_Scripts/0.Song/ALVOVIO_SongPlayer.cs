@@ -465,8 +465,7 @@ public class ALVOVIO_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.IT
             // 节拍数
             else if (cmd.Equals("SubBeatNumber"))
             {
-                int beatNumber = int.Parse(args[1]);
-                SubBeatNumber = beatNumber;
+                SubBeatNumber = int.Parse(args[1]);
             }
 
             if (settings[0].Split('\t')[1] == "0")

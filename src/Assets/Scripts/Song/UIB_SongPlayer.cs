@@ -345,8 +345,7 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
             }
             else if (leader.Equals("SubBeatNumber"))
             {
-                int s = int.Parse(tabline[1]);
-                SubBeatNumber = s;
+                SubBeatNumber = int.Parse(tabline[1]);
             }
             else if (leader.Equals("WAV"))
             {

@@ -347,8 +347,7 @@ public class UID_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
 				BeatTimeL = (long)(BeatTime * 1e7f);
 				Debug.Log ("BeatTime = " + BeatTime);
 			} else if (key.Equals ("SubBeatNumber")) {
-				int subBeatNumber = int.Parse (oneLine [1]);
-				SubBeatNumber = subBeatNumber;
+				SubBeatNumber = int.Parse (oneLine [1]);
 			} else if (key.Equals ("WAV")) {
 				string wavNumberString = oneLine [1];
 				string wavString = oneLine [2];

@@ -549,8 +549,7 @@ public class UIG_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
             }
             else if (mode.Equals("SubBeatNumber"))
             {
-                int t = int.Parse(param[1]);
-                SubBeatNumber = t;
+                SubBeatNumber = int.Parse(param[1]);
             }
 
             string aes = PlayerPrefs.GetString("AdvSceneSettingString", "\n");

@@ -78,8 +78,7 @@ public class UIJ_CallBang : UnityEngine.MonoBehaviour {
 
     private float GetRandomNum(float min, float max) {
         var x = NormalDistributionCurve.Evaluate(UnityEngine.Random.Range(0f, 1f));
-        var randomNum = Mathf.Lerp(min, max, x);
-        return randomNum;
+        return Mathf.Lerp(min, max, x);
     }
 
     private float GetRandomNum(FRange range) {

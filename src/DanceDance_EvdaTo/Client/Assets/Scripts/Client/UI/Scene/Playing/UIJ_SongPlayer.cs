@@ -404,8 +404,7 @@ public class UIJ_SongPlayer : MonoBehaviour,IBMSPlayer,TouchButtonClass.ITouchRe
                 int lane = int.Parse(splitResult[3]);
                 noteFactory.NoteFactoryPrepare(normalNoteNumber, longNoteNumber, longNoteSubNumber);
             } else if (cmdType.Equals("SubBeatNumber")) {
-                int ibn = int.Parse(splitResult[1]);
-                SubBeatNumber = ibn;
+                SubBeatNumber = int.Parse(splitResult[1]);
             }
             //把所有的命令添加到CommandRegister
             foreach (IBMSCommand factory in cmdFactorys) {
