@@ -20,70 +20,70 @@ public class UIJ_TunnelController : MonoBehaviour
     {
         this.tunnelCaches = new List<Transform>();
         this.tunnelList = new List<Transform>();
-        this.distance = -300f;
+        this.distance = overLine;
         while (this.distance < this.startDistance)
         {
             this.AddTunnel(new Vector3(0f, this.distance, 0f));
-            this.distance += 1180f;
+            this.distance += thickness;
         }
     }
 
     private void Update()
     {
-        float num = Time.deltaTime * this.songPlayer.SpeedF;
+        float move = Time.deltaTime * this.songPlayer.SpeedF;
         for (int i = 0; i < this.tunnelList.Count; i++)
         {
-            this.tunnelList[i].Translate(0f, -num, 0f);
-            if (this.tunnelList[i].position.y < -300f)
+            this.tunnelList[i].Translate(0f, -move, 0f);
+            if (this.tunnelList[i].position.y < overLine)
             {
                 this.tunnelList[i].gameObject.SetActive(false);
                 this.tunnelCaches.Add(this.tunnelList[i]);
                 this.tunnelList.RemoveAt(i--);
             }
         }
-        this.distance = ((this.tunnelList.Count > 0) ? this.tunnelList[this.tunnelList.Count - 1].position.y : -300f);
+        this.distance = ((this.tunnelList.Count > 0) ? this.tunnelList[this.tunnelList.Count - 1].position.y : overLine);
         while (this.distance < this.startDistance)
         {
-            this.distance += 1180f;
+            this.distance += thickness;
             this.AddTunnel(new Vector3(0f, this.distance, 0f));
         }
     }
 
     private void AddTunnel(Vector3 startPosition)
     {
-        Transform transform = null;
+        Transform tunnel = null;
         if (this.tunnelCaches.Count > 0)
         {
-            transform = this.tunnelCaches[0];
+            tunnel = this.tunnelCaches[0];
             this.tunnelCaches.RemoveAt(0);
         }
         else
         {
-            transform = this.CreateTunnel();
+            tunnel = this.CreateTunnel();
         }
-        transform.gameObject.SetActive(true);
-        transform.position = startPosition;
+        tunnel.gameObject.SetActive(true);
+        tunnel.position = startPosition;
         this.tunnelList.Add(transform);
     }
 
     private Transform CreateTunnel()
     {
-        Transform transform = new GameObject("UIJ_tunnel").transform;
-        transform.gameObject.SetActive(false);
-        transform.parent = this.tunnelStockpile;
+        Transform tunnel = new GameObject("UIJ_tunnel").transform;
+        tunnel.gameObject.SetActive(false);
+        tunnel.parent = this.tunnelStockpile;
         for (int i = 0; i < 6; i++)
         {
-            Transform transform2 = Object.Instantiate<GameObject>(this.tunnelPrefabs[Random.Range(0, this.tunnelPrefabs.Length)]).transform;
-            transform2.parent = transform;
-            transform2.localPosition = UI_B_Position[i];
-            transform2.eulerAngles = UI_B_EulerAngles[i];
-            SpriteRenderer component = transform2.GetComponent<SpriteRenderer>();
-            component.color = new Color(1f, 1f, 1f, UI_B_Alpha[i]);
+            Transform piece = Object.Instantiate<GameObject>(this.tunnelPrefabs[Random.Range(0, this.tunnelPrefabs.Length)]).transform;
+            piece.parent = tunnel;
+            piece.localPosition = UI_B_Position[i];
+            piece.eulerAngles = UI_B_EulerAngles[i];
+            SpriteRenderer pieceRenderer = piece.GetComponent<SpriteRenderer>();
+            pieceRenderer.color = new Color(1f, 1f, 1f, UI_B_Alpha[i]);
             if (i == 1 || i == 4)
             {
-                component.sortingOrder = 1;
+                pieceRenderer.sortingOrder = 1;
             }
         }
-        return transform;
+        return tunnel;
     }
 }
