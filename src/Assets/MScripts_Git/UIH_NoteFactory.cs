@@ -277,7 +277,7 @@ public class UIH_NoteFactory : MonoBehaviour
 			int longCount = 0;
 			int shortCount = 0;
 			float hasHeight = 0;
-			Cd (subHeight, out hasHeight, out longCount, out shortCount);
+			CalcDetail (subHeight, out hasHeight, out longCount, out shortCount);
 			var heightScale = subHeight / hasHeight;
 			List<Transform> detailTransList = new List<Transform> ();
 			Vector3 localPosition = Vector3.zero;
@@ -312,7 +312,7 @@ public class UIH_NoteFactory : MonoBehaviour
 		endTrans.gameObject.SetActive (true);
 		endTrans.localPosition = new Vector3 (accumulateOffsetX, accumulateHeight, 0);
 	}
-	void Cd(float height, out float hasHeight, out int longCount, out int shortCount)
+	void CalcDetail(float height, out float hasHeight, out int longCount, out int shortCount)
 	{
 		longCount = 0;
 		shortCount = 0;

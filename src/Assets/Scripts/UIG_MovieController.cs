@@ -79,18 +79,18 @@ public class UIG_MovieController : MonoBehaviour
 			}
 		}
 
-		int index2 = 1;
-		int index4 = 0;
+		int noteIndex = 1;
+		int subIndex = 0;
 		long nextLength = 0L;
 		long totalTime = 0L;
 		var list = new List<float> ();
-		while (index2 < noteTimes.Count) {
+		while (noteIndex < noteTimes.Count) {
 			var selectedBpm = songPlayer.BPM;
 
-			for (int index3 = 0; index3 < bpmChangerList.Count; index3++) {
-				if (index3 > 0) {
-					if (totalTime < bpmChangerList [index3].InsertTime) {
-						selectedBpm = bpmChangerList [index3].Bpm;
+			for (int changerIndex = 0; changerIndex < bpmChangerList.Count; changerIndex++) {
+				if (changerIndex > 0) {
+					if (totalTime < bpmChangerList [changerIndex].InsertTime) {
+						selectedBpm = bpmChangerList [changerIndex].Bpm;
 						break;
 					}
 				}
@@ -102,29 +102,29 @@ public class UIG_MovieController : MonoBehaviour
 
 			int noteCount = 0;
 			long distancePerTrack = 0L;
-			while (index2 < noteTimes.Count && noteTimes [index2] < totalTime) {
+			while (noteIndex < noteTimes.Count && noteTimes [noteIndex] < totalTime) {
 				noteCount++;
-				distancePerTrack += noteTimes [index2] - noteTimes [index2 - 1];
-				index2++;
+				distancePerTrack += noteTimes [noteIndex] - noteTimes [noteIndex - 1];
+				noteIndex++;
 			}
 
 			list.Add (noteCount == 0 ? -1f : noteCount);
-			index4++;
+			subIndex++;
 		}
 
 		currentBeatTimeL = songPlayer.BeatTimeL;
 
-		var list2 = new List<float> (list);
-		list2.Sort ();
+		var sortedCounts = new List<float> (list);
+		sortedCounts.Sort ();
 
-		var num = list2 [(int)(list2.Count * 0.67f)];
-		var num2 = list2 [(int)(list2.Count * 0.33f)];
+		var highThreshold = sortedCounts [(int)(sortedCounts.Count * 0.67f)];
+		var lowThreshold = sortedCounts [(int)(sortedCounts.Count * 0.33f)];
 
 		bgMovieLengthBySub = new int[list.Count];
 		for (int index = 0; index < list.Count; index++) {
-			if (list [index] >= num) {
+			if (list [index] >= highThreshold) {
 				bgMovieLengthBySub [index] = songPlayer.BPM > 100f ? 1 : 2;
-			} else if (list [index] >= num2) {
+			} else if (list [index] >= lowThreshold) {
 				bgMovieLengthBySub [index] = songPlayer.BPM > 100f ? 2 : 8;
 			} else {
 				bgMovieLengthBySub [index] = 8;

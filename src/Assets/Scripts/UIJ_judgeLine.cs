@@ -6,7 +6,7 @@ public class UIJ_judgeLine : MonoBehaviour
     public Sprite[] judgeLineY_Sprites;
 
     private float time;
-    private int num;
+    private int spriteIndex;
     private void Start()
     {
         judgeLineSprite.sprite = judgeLineY_Sprites[0];
@@ -18,12 +18,12 @@ public class UIJ_judgeLine : MonoBehaviour
         if (time >= 2f)
         {
             time = 0f;
-            ++num;
-            if (num >= judgeLineY_Sprites.Length)
+            ++spriteIndex;
+            if (spriteIndex >= judgeLineY_Sprites.Length)
             {
-                num = 0;
+                spriteIndex = 0;
             }
-            judgeLineSprite.sprite = judgeLineY_Sprites[num];
+            judgeLineSprite.sprite = judgeLineY_Sprites[spriteIndex];
         }
     }
 }

@@ -172,15 +172,15 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 
 		string advSceneSetting = PlayerPrefs.GetString("AdvSceneSettingString", "\n");
 		string[] AdvSettings = advSceneSetting.Split('\n');
-		for (int PivotIndex = 0; AdvSettingScript.UseSceneSettingOnPlaying && PivotIndex < AdvSettings.Length; PivotIndex++)
+		for (int i = 0; AdvSettingScript.UseSceneSettingOnPlaying && i < AdvSettings.Length; i++)
 		{
-			if (AdvSettings[PivotIndex].StartsWith("UII_filterRbgSetting"))
+			if (AdvSettings[i].StartsWith("UII_filterRbgSetting"))
 			{
-				int.TryParse(AdvSettings[PivotIndex].Split('\t')[1], out glowRbgScript.colorIndex);
+				int.TryParse(AdvSettings[i].Split('\t')[1], out glowRbgScript.colorIndex);
 			}
-			if (AdvSettings[PivotIndex].StartsWith("UII_pvSetting"))
+			if (AdvSettings[i].StartsWith("UII_pvSetting"))
 			{
-				movieController.bgaFreeze = AdvSettings[PivotIndex].Split('\t')[1] == "1";
+				movieController.bgaFreeze = AdvSettings[i].Split('\t')[1] == "1";
 			}
 		}
 
@@ -254,15 +254,15 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 			{
 				continue;
 			}
-			string youWhat = data[0];
-			if (youWhat.Equals("BPM"))
+			string command = data[0];
+			if (command.Equals("BPM"))
 			{
 				BPM = float.Parse(data[1], System.Globalization.CultureInfo.InvariantCulture);
 				BeatTime = 60f / BPM;
 				BeatTimeL = (long)(BeatTime * 1e7f);
 				Debug.Log("BPM = " + BPM + "\t\tBeatTime = " + BeatTime);
 			}
-			else if (youWhat.Equals("WAV"))
+			else if (command.Equals("WAV"))
 			{
 				string waveId = data[1];
 				string originalWavName = data[2];
@@ -278,7 +278,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 					}
 				}
 			}
-			else if (youWhat.Equals("BeatLine"))
+			else if (command.Equals("BeatLine"))
 			{
 				long insertTime = long.Parse(data[1]) + DisplayAdjustment;
 				int lineTrack = (int.Parse(data[2]) % 8) + 1;
@@ -294,19 +294,19 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				BeatLine beatLine = new BeatLine(insertTime, lineTrack, data[3], removeTime, this);
 				noteByTrack[lineTrack].Add(new NoteEntitySheath(beatLine));
 			}
-			else if (youWhat.Equals("SpeedChange"))
+			else if (command.Equals("SpeedChange"))
 			{
 				long insertTime = long.Parse(data[1]) + DisplayAdjustment;
 				float speedTemp = float.Parse(data[2], System.Globalization.CultureInfo.InvariantCulture);
 				speedChangerList.Add(new SpeedChanger(insertTime, speedTemp));
 			}
-			else if (youWhat.Equals("BPMChanger"))
+			else if (command.Equals("BPMChanger"))
 			{
 				long startTime = long.Parse(data[1]) + DisplayAdjustment;
 				float toBpm = float.Parse(data[2], System.Globalization.CultureInfo.InvariantCulture);
 				bpmChangerList.Add(new BPMChanger(startTime, toBpm));
 			}
-			else if (youWhat.Equals("MusicNote"))
+			else if (command.Equals("MusicNote"))
 			{
 				long originalShotTime = long.Parse(data[1]);
 				string waveIdTemp = data[3];
@@ -316,7 +316,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 					musicNotes.Add(musicNote);
 				}
 			}
-			else if (youWhat.Equals("Note"))
+			else if (command.Equals("Note"))
 			{
 				long insertTime = long.Parse(data[1]) + DisplayAdjustment;
 				int noteTrack = int.Parse(data[2]);
@@ -325,7 +325,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				Note note = new Note(insertTime, noteTrack, wavId, this);
 				noteByTrack[noteTrack].Add(new NoteEntitySheath(note));
 			}
-			else if (youWhat.Equals("LongNote"))
+			else if (command.Equals("LongNote"))
 			{
 				long insertTime = long.Parse(data[1]) + DisplayAdjustment;
 				int noteTrack = int.Parse(data[2]);
@@ -336,7 +336,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				noteByTrack[noteTrack].Add(new NoteEntitySheath(longNote));
 				longNoteTemp = longNote;
 			}
-			else if (youWhat.Equals("LongNoteSub"))
+			else if (command.Equals("LongNoteSub"))
 			{
 				long startTime = long.Parse(data[1]) + DisplayAdjustment;
 				int track1 = int.Parse(data[2]);
@@ -346,7 +346,7 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				wavId = wavFileNames.ContainsKey(wavId) ? wavFileNames[wavId] : string.Empty;
 				longNoteTemp.AddSub(startTime, track1, wavId, endTime, track2);
 			}
-			else if (youWhat.Equals("NoteFactoryPrepare"))
+			else if (command.Equals("NoteFactoryPrepare"))
 			{
 				int x = int.Parse(data[1]);
 				int y = int.Parse(data[2]);
@@ -354,47 +354,47 @@ public class UII_SongPlayer : MonoBehaviour, IBMSPlayer, TouchButtonClass.ITouch
 				int t = int.Parse(data[3]);
 				noteFactory.NoteFactoryPrepare(x, y, z, t);
 			}
-			else if (youWhat.Equals("SubBeatNumber"))
+			else if (command.Equals("SubBeatNumber"))
 			{
 				SubBeatNumber = int.Parse(data[1]);
 			}
 			if (AdvSettings[0].Split('\t')[1] == "0")
 			{
-				if (youWhat.Equals("ReverseColor"))
+				if (command.Equals("ReverseColor"))
 				{
 					long insertTime = long.Parse(data[1]);
 					float reverseValue = float.Parse(data[2], System.Globalization.CultureInfo.InvariantCulture);
 					long changeTime = long.Parse(data[3]);
 					weatherController.AddReverseColor(insertTime, reverseValue, changeTime, ReverseMat);
 				}
-				else if (youWhat.Equals("MoveCamera"))
+				else if (command.Equals("MoveCamera"))
 				{
 					long insertTime = long.Parse(data[1]);
 					string direction = data[2];
 					weatherController.AddMoveCamera(insertTime, direction, ReverseMat);
 				}
-				else if (youWhat.Equals("ChangeColor R"))
+				else if (command.Equals("ChangeColor R"))
 				{
 					long insertTime = long.Parse(data[1]);
 					string colorArgbString = data[2];
 					long changeTime = long.Parse(data[3]);
 					weatherController.AddChangeColorR(insertTime, colorArgbString, changeTime, glowEffect);
 				}
-				else if (youWhat.Equals("ChangeColor B"))
+				else if (command.Equals("ChangeColor B"))
 				{
 					long insertTime = long.Parse(data[1]);
 					string colorArgbString = data[2];
 					long changeTime = long.Parse(data[3]);
 					weatherController.AddChangeColorB(insertTime, colorArgbString, changeTime, glowEffect);
 				}
-				else if (youWhat.Equals("ChangeColor G"))
+				else if (command.Equals("ChangeColor G"))
 				{
 					long insertTime = long.Parse(data[1]);
 					string colorArgbString = data[2];
 					long changeTime = long.Parse(data[3]);
 					weatherController.AddChangeColorG(insertTime, colorArgbString, changeTime, glowEffect);
 				}
-				else if (youWhat.Equals("ShowBg"))
+				else if (command.Equals("ShowBg"))
 				{
 					long insertTime = long.Parse(data[1]);
 					string picName = data[2];

@@ -51,10 +51,10 @@ public class UIC_OceanWaveController : MonoBehaviour {
         for (int i = 0; i < waveCount; i++)
         {
             beginRadians += intervalRadians;
-            UIC_OceanWaveScript whateverName;
-            oceanWaveList.Add(whateverName = CreatOceanWave());
+            UIC_OceanWaveScript oceanWave;
+            oceanWaveList.Add(oceanWave = CreatOceanWave());
             
-            whateverName.ReStart(isLeft, beginRadians, this);
+            oceanWave.ReStart(isLeft, beginRadians, this);
 
             isLeft = !isLeft;
         }

@@ -352,16 +352,16 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
                 string id = tabline[1];
                 string wavFileN = tabline[2];
                 CriAtomCueSheet sheet = cueSheet;
-                CriAtomEx.CueInfo ctmps2 = new CriAtomEx.CueInfo();
-                sheet.acb.GetCueInfo(wavFileN, out ctmps2);
+                CriAtomEx.CueInfo cueInfo = new CriAtomEx.CueInfo();
+                sheet.acb.GetCueInfo(wavFileN, out cueInfo);
 
-                if (ctmps2.length > 0)
+                if (cueInfo.length > 0)
                 {
                     wavFileNames.Add(id, wavFileN);
-                    if (string.IsNullOrEmpty(bgmId) || ctmps2.length / 1000L > bgmLength)
+                    if (string.IsNullOrEmpty(bgmId) || cueInfo.length / 1000L > bgmLength)
                     {
                         bgmId = wavFileN;
-                        bgmLength = ctmps2.length / 1000L;
+                        bgmLength = cueInfo.length / 1000L;
                     }
                 }
 
@@ -380,9 +380,9 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
                     DeadTime = insertTime + BeatTimeL * SubBeatNumber + DisplayAdjustment;
                 }
                 if (theBeatLine != null) theBeatLine.EndTime = insertTime;
-                BeatLine obj7 = new BeatLine(insertTime, track, tabline[3], DeadTime, this);
-                theBeatLine = obj7;
-                noteByTrack[track].Add(new NoteEntitySheath(obj7));
+                BeatLine beatLine = new BeatLine(insertTime, track, tabline[3], DeadTime, this);
+                theBeatLine = beatLine;
+                noteByTrack[track].Add(new NoteEntitySheath(beatLine));
             }
             else if (leader.Equals("SpeedChange"))
             {
@@ -412,8 +412,8 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
                 int track = int.Parse(tabline[2]);
                 string wav = tabline[3];
                 wav = wavFileNames.ContainsKey(wav) ? wavFileNames[wav] : string.Empty;
-                Note obj7 = new Note(dt, track, wav, this);
-                noteByTrack[track].Add(new NoteEntitySheath(obj7));
+                Note note = new Note(dt, track, wav, this);
+                noteByTrack[track].Add(new NoteEntitySheath(note));
             }
             else if (leader.Equals("LongNote"))
             {
@@ -422,9 +422,9 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
                 string wav = tabline[3];
                 long v = long.Parse(tabline[4]) + DisplayAdjustment;
                 wav = wavFileNames.ContainsKey(wav) ? wavFileNames[wav] : string.Empty;
-                LongNote obj7 = new LongNote(dt, track, wav, v, this);
-                noteByTrack[track].Add(new NoteEntitySheath(obj7));
-                theLongNote = obj7;
+                LongNote longNote = new LongNote(dt, track, wav, v, this);
+                noteByTrack[track].Add(new NoteEntitySheath(longNote));
+                theLongNote = longNote;
             }
             else if (leader.Equals("LongNoteSub"))
             {
@@ -439,10 +439,10 @@ public class UIB_SongPlayer : MonoBehaviour, BMSLib.IBMSPlayer, TouchButtonClass
             else
             if (leader.Equals("NoteFactoryPrepare"))
             {
-                int num = int.Parse(tabline[1]);
-                int num2 = int.Parse(tabline[2]);
-                int num3 = int.Parse(tabline[3]);
-                noteFactory.NoteFactoryPrepare(num, num2, num3);
+                int noteCount = int.Parse(tabline[1]);
+                int longNoteCount = int.Parse(tabline[2]);
+                int longNoteSubCount = int.Parse(tabline[3]);
+                noteFactory.NoteFactoryPrepare(noteCount, longNoteCount, longNoteSubCount);
             }
             else if (weatherController != null && leader.Equals("DefaultWeatherUIB"))
             {
