@@ -1,12 +1,12 @@
 // Stand-in for the game's servers: the game server (version, prices, product ids), the asset server (song versions,
 // each song's AssetConfig and its files) and the iOS version lookup, as one small HTTP proxy on 127.0.0.1. The game
 // reaches it through HTTP_PROXY (README): a request names the game's whole address on its request line
-// (http://game-server.example:6669/..., and https://itunes.apple.com/... as a plain-HTTP proxy request: see WWW in
-// stubs/UnityEngine/Runtime.cs), and is answered by host and path from the routes below. The answers are the data
-// files in answers/; one whose file is missing answers 404. The asset server serves answers/assets/<bms>/, laid out
-// as the files land under persistentDataPath (Song/song_<bms>.assetbundle, SongAcb/song_<bms>.acb, ...):
-// AssetConfig_<bms> lists them with the size and MD5 each had when the server started, so a file altered after that
-// fails the game's check.
+// (http://game-server.example:6669/..., and https://itunes.apple.com/... and https://assets.example/... as a
+// plain-HTTP proxy request: see WWW in stubs/UnityEngine/Runtime.cs), and is answered by host and path from the
+// routes below. The answers are the data files in answers/; one whose file is missing answers 404. The asset server
+// serves answers/assets/<bms>/, laid out as the files land under persistentDataPath (Song/song_<bms>.assetbundle,
+// SongAcb/song_<bms>.acb, ...): AssetConfig_<bms> lists them with the size and MD5 each had when the server started,
+// so a file altered after that fails the game's check.
 // Start: dotnet run --project stubs/Server [-- PORT]   (port 8669 by default)
 using System;
 using System.Collections.Generic;
@@ -48,7 +48,7 @@ namespace Musync.Server
                 // the product ids bought: none, ever (unpaid)
                 ("game-server.example:6669/musyncGrails/userProduct/getProductIdsIapppay", url => new byte[0]),
                 ("itunes.apple.com/cn/lookup", url => Answer("lookup.json")),
-                // http://assets.example/android<version>/ UpdateSong, AssetConfig_<bms>, <bms>/<file>
+                // https://assets.example/android<version>/ UpdateSong, AssetConfig_<bms>; <bms>/<file> at the baseSource given
                 ("assets.example/android", url => Asset(url.AbsolutePath.Substring("/android".Length))),
             };
             var assets = Path.Combine(this.answers, "assets");

@@ -9,7 +9,7 @@ using System.Text;
 
 public class DownloadSceneScript : MonoBehaviour {
 	#region 常量
-	internal const string downloadCloudUrl = "http://assets.example/android";
+	internal const string downloadCloudUrl = "https://assets.example/android";
 	#endregion
 
 	#region 字段
